@@ -1,0 +1,39 @@
+using UnityEngine;
+using DG.Tweening;
+
+namespace CannonRun
+{
+    public class TurnCannonVisual : MonoBehaviour
+    {
+        public GameObject TurnCannonButton;
+        public GameObject TurnCannonWheel;
+
+        public void Init()
+        {
+            gameObject.SetActive(true);
+            TurnCannonWheel.SetActive(false);
+        }
+
+        public void TurnCannonIsRotating(bool _isRotating)
+        {
+            TurnCannonButton.SetActive(!_isRotating);
+        }
+
+        public void ToggleCogwheel(bool _isActive)
+        {
+            float _scale = _isActive ? 1 : 0;
+            // Activate before growing so the scale tween is visible; when shrinking, deactivate
+            // only after the tween ends.
+            if (_isActive)
+            {
+                TurnCannonWheel.SetActive(true);
+                TurnCannonWheel.transform.DOScale(_scale, 0.25f).SetEase(Ease.OutQuad);
+            }
+            else
+            {
+                TurnCannonWheel.transform.DOScale(_scale, 0.25f).SetEase(Ease.OutQuad)
+                .OnComplete(() => TurnCannonWheel.SetActive(false));
+            }
+        }
+    }
+}
