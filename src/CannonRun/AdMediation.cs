@@ -17,7 +17,7 @@ public class AdMediation : Singleton <AdMediation>
 	private string m_uniqueId;
 	
 	/// <summary>
-	/// Starts the Supersonic agent before handing the app key and device id on to the rewarded ads.
+	/// Starts the Supersonic agent before handing the app key and device id on to the rewarded and interstitial ads.
 	/// </summary>
 	public void Init()
 	{
@@ -30,6 +30,7 @@ public class AdMediation : Singleton <AdMediation>
 		m_uniqueId = SystemInfo.deviceUniqueIdentifier;
 
 		RewardedAds.Init(appKey, m_uniqueId);
+		InterstitialAds.Init(appKey, m_uniqueId);
 	}
 
 	public void ShowRewardedAd(Action<bool> _callback)

@@ -159,7 +159,7 @@ public class DieOrLiveNotification : MonoBehaviour
 
 		// show animation
 		HeartAnimation heartAnimation = Singleton<Game>.Instance.UIContainer.GetComponentInChildren<HeartAnimation>(true);
-		heartAnimation.PlayAnimation(HeartAnimationDone, 1.5f);
+		heartAnimation.PlayAnimation(HeartAnimationDone, 1.5f, false);
 
 		TriggerBeatPulse ();
 	}

@@ -41,7 +41,7 @@ namespace CannonRun
      	public void OnClose()
      	{
 			Game.Instance.HideAllNotifications();
-     		Game.Instance.GameFsm.SetState(Game.States.RUNNING);
+     		Game.Instance.GameFsm.SetState(Game.STATE_MAIN_MENU);
             Game.Instance.Player.Visual.ChangePlayerMesh(Player.PlayerType.NORMAL);
      	}
 

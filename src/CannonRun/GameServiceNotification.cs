@@ -96,7 +96,7 @@ namespace CannonRun
 
            
             Game.Instance.Player.ResetLoadingDone();        
-            Game.Instance.GameFsm.SetState(Game.States.UI_INITIALISATION);
+            Game.Instance.GameFsm.SetState(Game.STATE_LOAD);
             // Buttons stay locked for 10 seconds so the offer cannot be started again during the
             // reload.
             SetButtonState(false, 10f);
@@ -105,7 +105,7 @@ namespace CannonRun
         private void Update()
         {        
             // Waits until the reload after sign-in has left UI_INITIALISATION.
-            if (Game.Instance.GameFsm.GetState() == Game.States.UI_INITIALISATION)
+            if (Game.Instance.GameFsm.GetState() == Game.STATE_LOAD)
                 return;
 
             if (WaitingPanel.gameObject.activeSelf)

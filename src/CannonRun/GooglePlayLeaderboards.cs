@@ -68,7 +68,7 @@ namespace CannonRun
 		{
 			// Loads a single player-centred all-time entry, so PlayerScore carries the player's
 			// own rank.
-			PlayGamesPlatform.Instance.LoadScores("YOUR_GPGS_LEADERBOARD_ID", LeaderboardStart.PlayerCentered, 1, LeaderboardCollection.Public, LeaderboardTimeSpan.AllTime, PlayerScoreLoaded); 
+			PlayGamesPlatform.Instance.LoadScores("LEADERBOARD_ID_INFINITE_JUMP_MODE", LeaderboardStart.PlayerCentered, 1, LeaderboardCollection.Public, LeaderboardTimeSpan.AllTime, PlayerScoreLoaded); 
 		}
 
 		private void PlayerScoreLoaded(LeaderboardScoreData _scoreData)

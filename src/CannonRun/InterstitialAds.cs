@@ -242,7 +242,7 @@ public class InterstitialAds : MonoBehaviour
 		player.PersistentData.LastSpecialOffer = 0;
 		player.Save ();
 
-		Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard("YOUR_LEADERBOARD_ID",(int)player.PersistentData.AdsWatched);
+		Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard("LEADERBOARD_ID_ADS_WATCHED",(int)player.PersistentData.AdsWatched);
 	}
 
 	//Called after the Interstitial window has closed 

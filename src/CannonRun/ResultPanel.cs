@@ -268,14 +268,14 @@ namespace CannonRun
 			{
 				player.PersistentData.MaxHeight = (int)player.MaxHeight;
 				Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard(
-					"YOUR_LEADERBOARD_ID_MOST_METERS", 
+					"LEADERBOARD_ID_INFINITE_JUMP_MODE", 
 					(int)player.PersistentData.MaxHeight
 					);
 				RecordText.transform.DOShakeScale(0.5f, Vector3.one, 10, 90);
 				RecordText.text = ((int)player.PersistentData.MaxHeight).ToString();
 			}
 			Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard(
-				"YOUR_LEADERBOARD_ID_MOST_JUICE", 
+				"LEADERBOARD_ID_JUICE", 
 				(int)player.PersistentData.Juice
 				);
 			

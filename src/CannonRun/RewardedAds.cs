@@ -34,7 +34,7 @@ namespace CannonRun
         /// </summary>
         const float REWARD_TIME_OUT = 3f;
 
-        const string LEADERBOARD_ADS_WATCHED = "LEADERBOARD_ID_PLACEHOLDER";
+        const string LEADERBOARD_ADS_WATCHED = "LEADERBOARD_ID_ADS_WATCHED";
 
         #endregion
 
