@@ -300,6 +300,7 @@ namespace CannonRun
 
             try
             {
+                _writer.Write(achievementSet, "Achievements");
                 _writer.Write(ValidateBelowZero((int)Hearts), "Hearts");
                 _writer.Write(ValidateBelowZero((int)Helmets), "Helmets");
                 _writer.Write(ValidateBelowZero((int)HeartsCollected), "HeartsCollected");

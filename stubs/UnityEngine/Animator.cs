@@ -10,7 +10,7 @@ namespace UnityEngine
     /// time and is left. Leaving a state sends OnStateExit to the animator's behaviours. Deactivating the
     /// object puts the animator back to its entry (no state).
     /// </summary>
-    public class Animator : Behaviour
+    public class Animator : Behaviour, IActivation
     {
         /// <summary>How long each state plays, in seconds.</summary>
         public const float StateLength = 0.5f;
@@ -86,7 +86,7 @@ namespace UnityEngine
             }
         }
 
-        internal override void ActiveChanged(bool _active)
+        void IActivation.ActiveChanged(bool _active)
         {
             if (!_active)
             {

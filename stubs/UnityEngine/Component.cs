@@ -3,6 +3,12 @@ namespace UnityEngine
 {
     using System;
 
+    /// <summary>A component that answers its object becoming active or inactive in a live scene.</summary>
+    internal interface IActivation
+    {
+        void ActiveChanged(bool _active);
+    }
+
     public class Component : Object
     {
         [NonSerialized] internal GameObject m_gameObject;
@@ -28,11 +34,6 @@ namespace UnityEngine
             return m_gameObject.GetComponent<T>();
         }
 
-        public Component GetComponent(Type _type)
-        {
-            return m_gameObject.GetComponent(_type);
-        }
-
         public T GetComponentInChildren<T>(bool _includeInactive = false)
         {
             return m_gameObject.GetComponentInChildren<T>(_includeInactive);
@@ -42,16 +43,11 @@ namespace UnityEngine
         {
             return m_gameObject.GetComponentsInChildren<T>(_includeInactive);
         }
-
-        /// <summary>The object became active or inactive in the hierarchy of a live scene.</summary>
-        internal virtual void ActiveChanged(bool _active)
-        {
-        }
     }
 
     public class Behaviour : Component
     {
-        [NonSerialized] internal bool m_enabled = true;
+        internal bool m_enabled = true;
 
         public bool enabled
         {
@@ -63,17 +59,13 @@ namespace UnityEngine
                     return;
                 }
                 m_enabled = value;
-                EnabledChanged();
+                (this as MonoBehaviour)?.EnabledChanged();
             }
         }
 
         public bool isActiveAndEnabled
         {
             get { return m_enabled && m_gameObject.activeInHierarchy; }
-        }
-
-        internal virtual void EnabledChanged()
-        {
         }
     }
 }

@@ -275,7 +275,7 @@ namespace UnityEngine
                 List<GameObject> tree = new List<GameObject>(go.m_transform.Tree(true));
                 foreach (GameObject g in tree)
                 {
-                    g.m_components.ToArray().ForEach(c => c.OnDestroyed());
+                    g.m_components.ToArray().ForEach(c => (c as MonoBehaviour)?.OnDestroyed());
                 }
                 go.m_transform.SetParent(null, false);
                 foreach (GameObject g in tree)
@@ -289,7 +289,7 @@ namespace UnityEngine
             {
                 return;
             }
-            _target.OnDestroyed();
+            (_target as MonoBehaviour)?.OnDestroyed();
             _target.m_destroyed = true;
             if (_target is Component component)
             {

@@ -6,7 +6,7 @@ namespace UnityEngine
     using System.Collections.Generic;
     using System.Reflection;
 
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Behaviour, IActivation
     {
         [NonSerialized] internal bool m_awoken;
         [NonSerialized] internal bool m_started;
@@ -43,7 +43,7 @@ namespace UnityEngine
             Engine.s_coroutines.ForEach(c => c.StopIf(this, true));
         }
 
-        internal override void ActiveChanged(bool _active)
+        void IActivation.ActiveChanged(bool _active)
         {
             if (_active)
             {
@@ -81,7 +81,7 @@ namespace UnityEngine
             }
         }
 
-        internal override void EnabledChanged()
+        internal void EnabledChanged()
         {
             if (m_awoken && m_gameObject.activeInHierarchy && m_gameObject.Live)
             {
@@ -89,7 +89,7 @@ namespace UnityEngine
             }
         }
 
-        internal override void OnDestroyed()
+        internal void OnDestroyed()
         {
             if (m_awoken)
             {

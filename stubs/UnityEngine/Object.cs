@@ -128,10 +128,5 @@ namespace UnityEngine
             }
             return found.ToArray();
         }
-
-        /// <summary>Called when the object is destroyed (components and game objects override it).</summary>
-        internal virtual void OnDestroyed()
-        {
-        }
     }
 }

@@ -6,7 +6,7 @@ namespace UnityEngine
     /// is alive until then and playing until then or Stop. With playOnAwake it plays when its object becomes
     /// active; deactivating the object stops and clears it. Children's systems follow when asked.
     /// </summary>
-    public class ParticleSystem : Component
+    public class ParticleSystem : Component, IActivation
     {
         public Color startColor = Color.white;
         public float startLifetime = 5f;
@@ -58,7 +58,7 @@ namespace UnityEngine
             return false;
         }
 
-        internal override void ActiveChanged(bool _active)
+        void IActivation.ActiveChanged(bool _active)
         {
             if (!_active)
             {

@@ -58,7 +58,7 @@ namespace UnityEngine
             List<(Collider, Collider)> entered = new List<(Collider, Collider)>();
             foreach (Rigidbody body in bodies)
             {
-                if (!body.Moving || !body.detectCollisions)
+                if (body.IsSleeping() || !body.detectCollisions)
                 {
                     continue;
                 }
@@ -193,14 +193,9 @@ namespace UnityEngine
             return m_sleeping;
         }
 
-        internal bool Moving
-        {
-            get { return !m_sleeping; }
-        }
-
         internal void Integrate(float _step)
         {
-            if (!Moving)
+            if (m_sleeping)
             {
                 m_force = Vector3.zero;
                 return;

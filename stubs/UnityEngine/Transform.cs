@@ -198,9 +198,9 @@ namespace UnityEngine
                 }
                 foreach (Component c in go.m_components.ToArray())
                 {
-                    if (!c.m_destroyed && go.activeInHierarchy == _active)
+                    if (c is IActivation listener && !c.m_destroyed && go.activeInHierarchy == _active)
                     {
-                        c.ActiveChanged(_active);
+                        listener.ActiveChanged(_active);
                     }
                 }
             }
