@@ -311,7 +311,6 @@ namespace CannonRun
 					continue;
 				}
 				difficulty = i + 1;
-				break;
 			}
 
 			// Raises the cap when level 0 has fewer than four parts, so the loop in

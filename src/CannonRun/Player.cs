@@ -254,11 +254,11 @@ namespace CannonRun
             {
                 m_loadingDoneAction();
             }
-            if (PersistentData.GameServiceConnectReward < PlayTimeForConnectionRequest)
+            if (PersistentData.GameServiceConnectReward < AmountForConnectionRequest)
             {
                 if (GameServiceManager.Instance.IsConnected())
                 {
-                    PersistentData.GameServiceConnectReward = PlayTimeForConnectionRequest;
+                    PersistentData.GameServiceConnectReward = AmountForConnectionRequest;
                     UpdateAchievementsAndLeaderboards();
                     Save();
                 }

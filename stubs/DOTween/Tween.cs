@@ -69,17 +69,6 @@ namespace DG.Tweening
             m_playing = !m_playing;
         }
 
-        /// <summary>Back to the start values (before or after the delay) and paused.</summary>
-        public void Rewind(bool _includeDelay = true)
-        {
-            if (!m_active)
-            {
-                return;
-            }
-            Goto(_includeDelay ? 0f : m_delay, false);
-            m_playing = false;
-        }
-
         public bool IsPlaying()
         {
             return m_active && m_playing;
@@ -128,19 +117,32 @@ namespace DG.Tweening
             Apply(loop, position, _callbacks);
             if (_callbacks && m_onUpdate != null)
             {
-                m_onUpdate();
+                Call(m_onUpdate);
             }
             if (done && !m_complete)
             {
                 m_complete = true;
                 if (_callbacks && m_onComplete != null)
                 {
-                    m_onComplete();
+                    Call(m_onComplete);
                 }
             }
             else if (!done)
             {
                 m_complete = false;
+            }
+        }
+
+        /// <summary>As DOTween's safe mode: an exception in a callback is logged and the tweens go on.</summary>
+        private static void Call(TweenCallback _callback)
+        {
+            try
+            {
+                _callback();
+            }
+            catch (Exception e)
+            {
+                UnityEngine.Debug.LogWarning("DOTween: a tween callback threw: " + e);
             }
         }
 
@@ -291,6 +293,26 @@ namespace DG.Tweening
                     child.Goto(local, _callbacks);
                 }
             }
+        }
+    }
+
+    /// <summary>DOTween's tween controls are extension methods: on a tween never made they only log.</summary>
+    public static class TweenExtensions
+    {
+        /// <summary>Back to the start values (before or after the delay) and paused.</summary>
+        public static void Rewind(this Tween _tween, bool _includeDelay = true)
+        {
+            if (_tween == null)
+            {
+                UnityEngine.Debug.LogWarning("DOTween: Rewind called on a null tween");
+                return;
+            }
+            if (!_tween.m_active)
+            {
+                return;
+            }
+            _tween.Goto(_includeDelay ? 0f : _tween.m_delay, false);
+            _tween.m_playing = false;
         }
     }
 
