@@ -91,7 +91,10 @@ namespace CannonRun.Example
             return cannon;
         }
 
-        /// <summary>Turns towards _angle (to the left) while the touch is held: 1 s per leg at difficulty 1.</summary>
+        /// <summary>
+        /// Turns towards _angle (to the left) while the touch is held: 2 s per leg at difficulty 1 (Rotate doubles
+        /// RotateTime for the yoyo).
+        /// </summary>
         private static Cannon Turn(float _x, float _y, float _angle)
         {
             Cannon cannon = Standard(_x, _y, 0f, Cannon.CannonType.TURN);

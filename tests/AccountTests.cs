@@ -1,10 +1,14 @@
 namespace CannonRun.Tests
 {
+    using System;
+    using System.IO;
     using System.Linq;
     using CannonRun.Example;
     using GooglePlayGames;
+    using HedgehogTeam.EasyTouch;
     using TorvaTec.UI;
     using UnityEngine;
+    using UnityEngine.UI;
     using Xunit;
 
     /// <summary>
@@ -25,6 +29,92 @@ namespace CannonRun.Tests
             Host.StepUntil(() => State != Game.STATE_MAIN_MENU);
             Host.StepUntil(() => State == Game.STATE_MAIN_MENU);
             Engine.Step();
+        }
+
+        /// <summary>The game-service button of the main menu, until the reload after the sign-in is done.</summary>
+        private static void SignIn(BuiltScene _scene)
+        {
+            _scene.MainMenu.GameServiceButton.Click();
+            UntilBackInTheMainMenu();
+            Assert.True(Connected);
+        }
+
+        /// <summary>A touch on the screen held for _frames.</summary>
+        private static void Touch(int _frames)
+        {
+            Gesture touch = new Gesture(new Vector2(540f, 960f));
+            EasyTouch.RaiseTouchStart(touch);
+            Engine.Step(_frames);
+            EasyTouch.RaiseTouchUp(touch);
+        }
+
+        /// <summary>
+        /// A short run from the play button: the turn tutorial part comes first; its turn cannon is let go a
+        /// quarter of the way round, so the jelly misses the next cannon and falls; the player gives up and the
+        /// result is counted until its buttons show.
+        /// </summary>
+        private static void RunToTheResult(BuiltScene _scene)
+        {
+            Player player = _scene.Player;
+            Data.TutorialPartsPlayed = 3;
+            _scene.MainMenu.PlayButton.Click();
+            Host.StepUntil(() => player.InCannon && player.CurrentCannon.transform.position.y > 39f);
+            Touch(1);
+            Host.StepUntil(() => player.InCannon && player.CurrentCannon.Type == Cannon.CannonType.TURN);
+            Touch(15);
+            Host.StepUntil(() => _scene.UI.GetComponentInChildren<DieOrLiveNotification>() != null, 900);
+            _scene.UI.GetComponentInChildren<DieOrLiveNotification>().GiveUpButton.Click();
+            Host.StepUntil(() => _scene.Result.ButtonDouble.gameObject.activeInHierarchy, 900);
+        }
+
+        private static bool Pending(string _id)
+        {
+            return AchievementManager.Instance.GetAchievementList().Any(_a => _a.Id == _id);
+        }
+
+        private static void SaveProgress(float _juice, int _hearts)
+        {
+            Data.Juice = _juice;
+            Data.Hearts = _hearts;
+            Game.Instance.Player.Save();
+            Engine.Step(2);
+        }
+
+        /// <summary>
+        /// In a debug build, space in the settings opens the cheat menu, whose button opens the save test panel,
+        /// whose buttons are pressed.
+        /// </summary>
+        private static void PressOnTheSaveTestPanel(BuiltScene _scene, params string[] _buttons)
+        {
+            Engine.IsDebugBuild = true;
+            _scene.MainMenu.SettingsButton.Click();
+            Engine.PressKey(KeyCode.Space);
+            Engine.Step(2);
+            _scene.Settings.DebugPanel.transform.Find("SaveTestButton").GetComponent<Button>().Click();
+            foreach (string button in _buttons)
+            {
+                _scene.SaveTest.transform.Find("Button" + button).GetComponent<Button>().Click();
+            }
+            Engine.Step(3);
+        }
+
+        private static GameServiceNotification Popup(BuiltScene _scene)
+        {
+            return _scene.UI.GetComponentInChildren<GameServiceNotification>();
+        }
+
+        /// <summary>
+        /// Play time is counted in wall-clock minutes; the save is given _minutes more of it and some juice
+        /// (a save without juice counts as lost when a backup exists), then the example starts again on the
+        /// same folder.
+        /// </summary>
+        private static BuiltScene RestartAfterPlaying(string _folder, double _minutes)
+        {
+            Data.LastPlayTime = Data.PlayTime + _minutes;
+            Data.Juice += 10;
+            Game.Instance.Player.Save();
+            Engine.Step(2);
+            return Host.StartBehindTheCheck(_folder);
         }
 
         [Fact]
@@ -50,7 +140,7 @@ namespace CannonRun.Tests
             Assert.False(menu.WaitPanel.activeSelf);
             Assert.True(menu.PlayButton.interactable);
             Assert.Equal(120, (int)Data.MaxHeight);
-            Assert.True(Data.GameServiceConnectReward >= scene.Player.AmountForConnectionRequest);
+            Assert.Equal((int)scene.Player.AmountForConnectionRequest, (int)Data.GameServiceConnectReward);
             menu.AchievementButton.Click();
             Assert.Contains("achievement_height_100: 100%", PlayGamesPlatform.LastShownUI);
             menu.LeaderboardButton.Click();
@@ -132,23 +222,173 @@ namespace CannonRun.Tests
             Assert.Equal(15, (int)Data.Hearts);
         }
 
-        private static GameServiceNotification Popup(BuiltScene _scene)
+        [Fact]
+        public void Achievement_MetOnTheResultScreen_IsUnlockedOnce_OfflineItStaysPending()
         {
-            return _scene.UI.GetComponentInChildren<GameServiceNotification>();
+            string folder = Host.NewFolder();
+            BuiltScene scene = Host.StartBehindTheCheck(folder);
+            SignIn(scene);
+            Data.AdsWatched = 4;
+            RunToTheResult(scene);
+            Assert.True(Pending("achievement_ads_5"));
+
+            // The fifth ad, watched to double the juice, meets the trigger on the result screen.
+            scene.Result.ButtonDouble.Click();
+            Host.StepUntil(() => Data.AdsWatched == 5);
+            Engine.Step();
+
+            Assert.False(Pending("achievement_ads_5"));
+            Assert.Contains("achievement_ads_5", Data.Achievements.Select(_a => (string)_a));
+            Host.StepUntil(() => scene.Result.ButtonContinueBig.gameObject.activeInHierarchy, 900);
+            scene.Result.ButtonContinueBig.Click();
+            Engine.Step();
+            scene.MainMenu.AchievementButton.Click();
+            Assert.Equal("Achievements:\n  achievement_ads_5: 100%", PlayGamesPlatform.LastShownUI);
+
+            // After a restart the saved achievement is not pending; one met while offline is neither
+            // reported nor stored and is unlocked once the connection is back; one of the result screen
+            // waits while playing.
+            scene = Host.StartBehindTheCheck(folder);
+            Assert.True(Connected);
+            Assert.False(Pending("achievement_ads_5"));
+            Data.MaxHeight = 120;
+            Data.HeartsCollected = 10;
+            Engine.InternetReachable = false;
+            scene.MainMenu.PlayButton.Click();
+            Engine.Step(10);
+
+            Assert.True(Pending("achievement_height_100"));
+            Assert.DoesNotContain("achievement_height_100", Data.Achievements.Select(_a => (string)_a));
+            Engine.InternetReachable = true;
+            Engine.Step(5);
+            Assert.False(Pending("achievement_height_100"));
+            Assert.Contains("achievement_height_100", Data.Achievements.Select(_a => (string)_a));
+            Assert.True(Pending("achievement_hearts_10"));
+
+            // Not connected, the button asks the player to connect.
+            Engine.PressKey(KeyCode.Escape);
+            Engine.Step();
+            scene.Pause.MainMenuButton.Click();
+            Engine.Step();
+            scene.MainMenu.AchievementButton.Click();
+            Assert.Contains("achievement_height_100: 100%", PlayGamesPlatform.LastShownUI);
+            scene.MainMenu.GameServiceButton.Click();
+            Host.Seconds(1.1f);
+            scene.MainMenu.AchievementButton.Click();
+            Assert.True(scene.MainMenu.ToolTip.gameObject.activeSelf);
+            Assert.Equal("Please connect to Google Play Game Services", scene.MainMenu.ToolTip.Text.text);
         }
 
-        /// <summary>
-        /// Play time is counted in wall-clock minutes; the save is given _minutes more of it and some juice
-        /// (a save without juice counts as lost when a backup exists), then the example starts again on the
-        /// same folder.
-        /// </summary>
-        private static BuiltScene RestartAfterPlaying(string _folder, double _minutes)
+        [Fact]
+        public void Leaderboards_ARunSubmitsBestHeightJuiceAndAds_TheMenuShowsTheRankWhenSignedIn()
         {
-            Data.LastPlayTime = Data.PlayTime + _minutes;
-            Data.Juice += 10;
-            Game.Instance.Player.Save();
+            string folder = Host.NewFolder();
+            BuiltScene scene = Host.StartBehindTheCheck(folder);
+            MainMenuPanel menu = scene.MainMenu;
+            PlayGamesPlatform.AddOtherPlayerScore("LEADERBOARD_ID_INFINITE_JUMP_MODE", "Rival", 10);
+            Assert.False(menu.RankText.gameObject.activeSelf);
+            menu.LeaderboardButton.Click();
+            Assert.Equal("Please connect to Google Play Game Services", menu.ToolTip.Text.text);
+            Assert.Null(PlayGamesPlatform.LastShownUI);
+
+            SignIn(scene);
+            Assert.Equal("Rank 2", menu.RankText.text);
+            Data.Juice = 40;
+            RunToTheResult(scene);
+            scene.Result.ButtonDouble.Click();
+            Host.StepUntil(() => scene.Result.ButtonContinueBig.gameObject.activeInHierarchy, 900);
+            scene.Result.ButtonContinueBig.Click();
+            Engine.Step();
+
+            Assert.True(menu.RankText.gameObject.activeSelf);
+            Assert.Equal("Rank 1", menu.RankText.text);
+            menu.LeaderboardButton.Click();
+            string boards = PlayGamesPlatform.LastShownUI;
+            Assert.Contains("LEADERBOARD_ID_INFINITE_JUMP_MODE: Stand-in Player " + (int)Data.MaxHeight + ", Rival 10", boards);
+            Assert.Contains("LEADERBOARD_ID_JUICE: Stand-in Player 40", boards);
+            Assert.Contains("LEADERBOARD_ID_ADS_WATCHED: Stand-in Player 1", boards);
+
+            menu.GameServiceButton.Click();
+            scene = Host.StartBehindTheCheck(folder);
+            Assert.False(scene.MainMenu.RankText.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void Saves_EverySaveWritesEachCopy_AndARestartKeepsTheProgress()
+        {
+            string folder = Host.NewFolder();
+            BuiltScene scene = Host.StartBehindTheCheck(folder);
+            SignIn(scene);
+            Data.Hearts = 7;
+            Data.SelectedJelly = 2;
+            RunToTheResult(scene);
+            int best = Data.MaxHeight;
+            float juice = Data.Juice;
+            Assert.True(best > 0 && juice > 0);
+
+            // The result's save: the same bytes in PlayerPrefs and in the file; the cloud copy's play time is
+            // its juice times 10 s.
+            byte[] file = File.ReadAllBytes(Path.Combine(folder, SaveGameManager.SAVE_GAME_FILE));
+            Assert.Equal(Convert.ToBase64String(file), PlayerPrefs.GetString(SaveGameManager.SAVE_GAME_FILE));
+            scene.Result.ButtonContinueSmall.Click();
             Engine.Step(2);
-            return Host.StartBehindTheCheck(_folder);
+            scene.MainMenu.SettingsButton.Click();
+            scene.Settings.SaveGamesButton.Click();
+            Assert.Contains("crsvg.dat (CannonRun save game, " + TimeSpan.FromSeconds(juice * 10), PlayGamesPlatform.LastShownUI);
+
+            scene = Host.StartBehindTheCheck(folder);
+
+            Assert.Equal(7, (int)Data.Hearts);
+            Assert.Equal(best, (int)Data.MaxHeight);
+            Assert.Equal(juice, (float)Data.Juice);
+            Assert.Equal(2, (int)Data.SelectedJelly);
+            Assert.Equal(best + " m", scene.MainMenu.ScoreText.text);
+        }
+
+        [Fact]
+        public void SaveTestPanel_CorruptsAndDeletesCopies_TheNextStartFallsBack()
+        {
+            string folder = Host.NewFolder();
+            Host.StartBehindTheCheck(folder);
+            SaveProgress(20, 5);
+            BuiltScene scene = Host.StartBehindTheCheck(folder);
+            SaveProgress(30, 9);
+
+            // PlayerPrefs copy corrupted, file copy deleted: the backups written by the last start are loaded.
+            PressOnTheSaveTestPanel(scene, "12", "6");
+            scene = Host.StartBehindTheCheck(folder);
+            Assert.Equal(5, (int)Data.Hearts);
+            Assert.Equal(20f, (float)Data.Juice);
+
+            // The file copy corrupted: the PlayerPrefs copy with as much juice is valid and loaded.
+            SaveProgress(25, 7);
+            PressOnTheSaveTestPanel(scene, "13");
+            scene = Host.StartBehindTheCheck(folder);
+            Assert.Equal(7, (int)Data.Hearts);
+
+            // Only the copy with the most juice counts: corrupted, it sends the load to the backups (25 juice,
+            // 7 hearts) even though the file copy (28, 8) is valid.
+            SaveProgress(28, 8);
+            Data.Juice = 40;
+            PressOnTheSaveTestPanel(scene, "12");
+            Host.StartBehindTheCheck(folder);
+            Assert.Equal(7, (int)Data.Hearts);
+            Assert.Equal(25f, (float)Data.Juice);
+        }
+
+        [Fact]
+        public void Load_AMainCopyWithoutJuice_CountsAsLostWhileABackupExists()
+        {
+            string folder = Host.NewFolder();
+            Host.StartBehindTheCheck(folder);
+            SaveProgress(0, 6);
+            Host.StartBehindTheCheck(folder);
+            Assert.Equal(6, (int)Data.Hearts);
+            SaveProgress(0, 8);
+
+            Host.StartBehindTheCheck(folder);
+
+            Assert.Equal(6, (int)Data.Hearts);
         }
     }
 }

@@ -147,23 +147,20 @@ namespace CannonRun.Tests
         public void Load_FallsBackToTheBackups_AndStartNewSaveGameRemovesEveryCopy()
         {
             Managers();
-            AddPlayer(Data(0, 0));
+            AddPlayer(Data(30, 9));
             SignIn();
             SaveGameManager.Instance.SaveBackup(Data(10, 4));
             Engine.Step(6);
 
-            // The main copies hold an achievement the game no longer has, so none of them is valid.
-            AchievementData gone = new AchievementData();
-            gone.ParseData("achievement_gone;Gone;STATE_PLAYING;Meters;1;None;0;1;0;Removed".Split(';'));
-            AchievementManager.Instance.AllAchievements.Add(gone);
-            PersistentPlayerData data = Data(30, 9);
-            data.AddAchievementTriggered(gone.Id);
-            Save(data);
-            AchievementManager.Instance.AllAchievements.Remove(gone);
+            // The save test panel writes the main copies with an unknown achievement, so none of them is valid.
+            TestSaveGamePanel panel = new GameObject("TestSaveGamePanel").AddComponent<TestSaveGamePanel>();
+            panel.PressedButton("11");
+            panel.PressedButton("12");
+            panel.PressedButton("13");
+            Engine.Step(2);
 
             Assert.Equal(4, (int)Load().Hearts);
 
-            TestSaveGamePanel panel = new GameObject("TestSaveGamePanel").AddComponent<TestSaveGamePanel>();
             panel.PressedButton("4");
             panel.PressedButton("5");
             panel.PressedButton("6");

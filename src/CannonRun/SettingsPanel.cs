@@ -94,6 +94,7 @@ namespace CannonRun
 
 		public void ToggleCheatMenu()
 		{
+			DebugPanel.SetActive(!DebugPanel.activeSelf);
 		}
 
 		public void IdleMinerTycoonStoreLink()
