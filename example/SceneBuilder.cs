@@ -98,6 +98,11 @@ namespace CannonRun.Example
             InAppPurchasesManager store = Go("InAppPurchasesManager").AddComponent<InAppPurchasesManager>();
             store.ProductIdsConsumable = new[] { "cannonrun.hearts_small", "cannonrun.hearts_medium", "cannonrun.hearts_large", "cannonrun.helmets" };
             store.ProductIdsNonConsumable = new[] { "cannonrun.double_juice", "cannonrun.jelly_friends" };
+            // The store's catalogue: what the store answers as each product's price.
+            foreach ((string id, decimal price) in new[] { ("hearts_small", 0.99m), ("hearts_medium", 1.99m), ("hearts_large", 4.99m), ("helmets", 2.99m), ("double_juice", 3.49m), ("jelly_friends", 5.99m) })
+            {
+                UnityEngine.Purchasing.UnityPurchasing.Prices["cannonrun." + id] = price;
+            }
 
             int fruits = (int)Pickup.PickupType.NUM;
             GraphicsManager graphics = Go("GraphicsManager").AddComponent<GraphicsManager>();

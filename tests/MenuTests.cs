@@ -74,23 +74,6 @@ namespace CannonRun.Tests
             return room;
         }
 
-        /// <summary>StartBehindTheCheck with the store's prices set before it initialises.</summary>
-        private static BuiltScene StartWithPrices(string _folder)
-        {
-            Engine.Reset();
-            Engine.PersistentDataPath = _folder;
-            foreach ((string id, decimal price) in new[] { ("hearts_medium", 1.99m), ("hearts_large", 4.99m), ("helmets", 2.99m), ("double_juice", 3.49m), ("jelly_friends", 5.99m) })
-            {
-                UnityPurchasing.Prices["cannonrun." + id] = price;
-            }
-            BuiltScene scene = SceneBuilder.Build();
-            Engine.LoadScene();
-            Engine.Step();
-            scene.Game.GameFsm.SetState(Game.STATE_INIT);
-            Host.StepUntil(() => State == Game.STATE_MAIN_MENU);
-            return scene;
-        }
-
         [Fact]
         public void Settings_FromTheMainMenu_ShowsAndAppliesTheValues_BackSavesAndReturns()
         {
@@ -232,7 +215,7 @@ namespace CannonRun.Tests
         public void Shop_FromTheMainMenu_ListsPrices_UnpaidGrantsNothing_PaidAndAdGrantAndSave()
         {
             string folder = Host.NewFolder();
-            BuiltScene scene = StartWithPrices(folder);
+            BuiltScene scene = Host.StartBehindTheCheck(folder);
 
             scene.MainMenu.ShopButton.Click();
             ShopNotification shop = Shown<ShopNotification>(scene);

@@ -153,23 +153,23 @@ public class Supersonic
     }
 }
 
-/// <summary>The SDK's events, raised by the agent.</summary>
+/// <summary>The SDK's events, raised by the agent (here no init fails and no ad is clicked, so those never fire).</summary>
 public static class SupersonicEvents
 {
     public static event Action onRewardedVideoInitSuccessEvent;
-    public static event Action<SupersonicError> onRewardedVideoInitFailEvent;
+    public static event Action<SupersonicError> onRewardedVideoInitFailEvent { add { } remove { } }
     public static event Action onRewardedVideoAdOpenedEvent;
     public static event Action<SupersonicPlacement> onRewardedVideoAdRewardedEvent;
     public static event Action onRewardedVideoAdClosedEvent;
     public static event Action<SupersonicError> onRewardedVideoShowFailEvent;
 
     public static event Action onInterstitialInitSuccessEvent;
-    public static event Action<SupersonicError> onInterstitialInitFailedEvent;
+    public static event Action<SupersonicError> onInterstitialInitFailedEvent { add { } remove { } }
     public static event Action onInterstitialReadyEvent;
     public static event Action<SupersonicError> onInterstitialLoadFailedEvent;
     public static event Action onInterstitialShowSuccessEvent;
     public static event Action<SupersonicError> onInterstitialShowFailedEvent;
-    public static event Action onInterstitialClickEvent;
+    public static event Action onInterstitialClickEvent { add { } remove { } }
     public static event Action onInterstitialCloseEvent;
 
     [System.Runtime.CompilerServices.ModuleInitializer]
@@ -178,18 +178,15 @@ public static class SupersonicEvents
         Engine.Resetting += () =>
         {
             onRewardedVideoInitSuccessEvent = null;
-            onRewardedVideoInitFailEvent = null;
             onRewardedVideoAdOpenedEvent = null;
             onRewardedVideoAdRewardedEvent = null;
             onRewardedVideoAdClosedEvent = null;
             onRewardedVideoShowFailEvent = null;
             onInterstitialInitSuccessEvent = null;
-            onInterstitialInitFailedEvent = null;
             onInterstitialReadyEvent = null;
             onInterstitialLoadFailedEvent = null;
             onInterstitialShowSuccessEvent = null;
             onInterstitialShowFailedEvent = null;
-            onInterstitialClickEvent = null;
             onInterstitialCloseEvent = null;
         };
     }
