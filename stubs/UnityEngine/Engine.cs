@@ -165,12 +165,6 @@ namespace UnityEngine
             Broadcast("OnApplicationPause", _paused, false);
         }
 
-        /// <summary>Sends OnApplicationFocus to every active behaviour.</summary>
-        public static void SendApplicationFocus(bool _focused)
-        {
-            Broadcast("OnApplicationFocus", _focused, false);
-        }
-
         internal static void Register(GameObject _go)
         {
             s_objects.Add(_go);

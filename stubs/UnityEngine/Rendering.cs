@@ -34,16 +34,6 @@ namespace UnityEngine
         {
             s_globals[_name] = _value;
         }
-
-        public static Color GetGlobalColor(string _name)
-        {
-            return s_globals.TryGetValue(_name, out object v) ? (Color)v : default(Color);
-        }
-
-        public static float GetGlobalFloat(string _name)
-        {
-            return s_globals.TryGetValue(_name, out object v) ? (float)v : 0f;
-        }
     }
 
     /// <summary>

@@ -43,11 +43,5 @@ namespace UnityEngine
                 && aMin.y <= bMax.y && aMax.y >= bMin.y
                 && aMin.z <= bMax.z && aMax.z >= bMin.z;
         }
-
-        /// <summary>The point of the box nearest to _point (the point itself when inside).</summary>
-        public Vector3 ClosestPoint(Vector3 _point)
-        {
-            return Vector3.Min(Vector3.Max(_point, min), max);
-        }
     }
 }

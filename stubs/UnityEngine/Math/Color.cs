@@ -25,11 +25,6 @@ namespace UnityEngine
         public static Color black => new Color(0f, 0f, 0f, 1f);
         public static Color green => new Color(0f, 1f, 0f, 1f);
 
-        public static Color Lerp(Color _a, Color _b, float _t)
-        {
-            return LerpUnclamped(_a, _b, Mathf.Clamp01(_t));
-        }
-
         public static Color LerpUnclamped(Color _a, Color _b, float _t)
         {
             return new Color(

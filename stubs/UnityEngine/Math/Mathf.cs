@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         public const float PI = (float)System.Math.PI;
         public const float Deg2Rad = PI / 180f;
-        public const float Rad2Deg = 180f / PI;
 
         public static float Abs(float _f) => System.Math.Abs(_f);
         public static float Min(float _a, float _b) => _a < _b ? _a : _b;
@@ -27,11 +26,6 @@ namespace UnityEngine
         public static float Lerp(float _a, float _b, float _t)
         {
             return _a + (_b - _a) * Clamp01(_t);
-        }
-
-        public static float LerpUnclamped(float _a, float _b, float _t)
-        {
-            return _a + (_b - _a) * _t;
         }
     }
 }

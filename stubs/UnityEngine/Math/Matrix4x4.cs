@@ -99,14 +99,5 @@ namespace UnityEngine
             }
             return m;
         }
-
-        /// <summary>Transforms a point by an affine matrix (the bottom row is ignored).</summary>
-        public Vector3 MultiplyPoint3x4(Vector3 _p)
-        {
-            return new Vector3(
-                m00 * _p.x + m01 * _p.y + m02 * _p.z + m03,
-                m10 * _p.x + m11 * _p.y + m12 * _p.z + m13,
-                m20 * _p.x + m21 * _p.y + m22 * _p.z + m23);
-        }
     }
 }

@@ -15,11 +15,6 @@ namespace UnityEngine
         public static Vector2 zero => new Vector2(0f, 0f);
         public static Vector2 up => new Vector2(0f, 1f);
 
-        public static Vector2 Lerp(Vector2 _a, Vector2 _b, float _t)
-        {
-            return LerpUnclamped(_a, _b, Mathf.Clamp01(_t));
-        }
-
         public static Vector2 LerpUnclamped(Vector2 _a, Vector2 _b, float _t)
         {
             return new Vector2(_a.x + (_b.x - _a.x) * _t, _a.y + (_b.y - _a.y) * _t);

@@ -44,35 +44,15 @@ namespace UnityEngine
             return new Vector3(_a.y * _b.z - _a.z * _b.y, _a.z * _b.x - _a.x * _b.z, _a.x * _b.y - _a.y * _b.x);
         }
 
-        public static float Distance(Vector3 _a, Vector3 _b)
-        {
-            return (_a - _b).magnitude;
-        }
-
         /// <summary>Component-wise product.</summary>
         public static Vector3 Scale(Vector3 _a, Vector3 _b)
         {
             return new Vector3(_a.x * _b.x, _a.y * _b.y, _a.z * _b.z);
         }
 
-        public static Vector3 Lerp(Vector3 _a, Vector3 _b, float _t)
-        {
-            return LerpUnclamped(_a, _b, Mathf.Clamp01(_t));
-        }
-
         public static Vector3 LerpUnclamped(Vector3 _a, Vector3 _b, float _t)
         {
             return new Vector3(_a.x + (_b.x - _a.x) * _t, _a.y + (_b.y - _a.y) * _t, _a.z + (_b.z - _a.z) * _t);
-        }
-
-        public static Vector3 Min(Vector3 _a, Vector3 _b)
-        {
-            return new Vector3(Mathf.Min(_a.x, _b.x), Mathf.Min(_a.y, _b.y), Mathf.Min(_a.z, _b.z));
-        }
-
-        public static Vector3 Max(Vector3 _a, Vector3 _b)
-        {
-            return new Vector3(Mathf.Max(_a.x, _b.x), Mathf.Max(_a.y, _b.y), Mathf.Max(_a.z, _b.z));
         }
 
         public static Vector3 operator +(Vector3 _a, Vector3 _b) => new Vector3(_a.x + _b.x, _a.y + _b.y, _a.z + _b.z);
