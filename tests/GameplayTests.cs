@@ -254,6 +254,27 @@ namespace CannonRun.Tests
         }
 
         [Fact]
+        public void Run_OnAFreshSave_PartsTakenBackFromThePoolArePlacedAboveTheJelly()
+        {
+            // A best height of 0: only the four parts of difficulty 0, so the fifth is the first one put away.
+            BuiltScene scene = Menu(TutorialsDone);
+            Player player = scene.Player;
+            scene.MainMenu.PlayButton.Click();
+            LevelPart first = Parts(scene)[0];
+            Land(player, player.StartCannon);
+            while (player.transform.position.y < 99f)
+            {
+                Fire(player);
+                Assert.False(player.Dying);
+            }
+
+            LevelPart[] active = Parts(scene).Where(_p => _p.gameObject.activeSelf).OrderBy(_p => _p.transform.position.y).ToArray();
+            Assert.Equal(4, active.Length);
+            Assert.Contains(first, active);
+            Assert.True(active.Last().transform.position.y > player.transform.position.y);
+        }
+
+        [Fact]
         public void AimPickup_AddsAnAimHelperThatShowsTheTrajectory_NoMoreAimPickupsWhileItIsOn()
         {
             BuiltScene scene = Menu(TutorialsDone);

@@ -64,7 +64,7 @@ namespace CannonRun
         {
             m_type = _type;
 
-            MeshRenderer = gameObject.GetComponentInChildren<SkinnedMeshRenderer>();
+            MeshRenderer = gameObject.GetComponentInChildren<SkinnedMeshRenderer>(true);
             transform.localScale = Vector3.one;
             if (Application.isPlaying)
                 MeshRenderer.sharedMesh = Singleton<GraphicsManager>.Instance.FruitMesh[(int)_type];
