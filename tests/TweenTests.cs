@@ -64,22 +64,22 @@ namespace CannonRun.Tests
             Rotateable rotator = go.AddComponent<Rotateable>();
             rotator.RotateDirection = Rotateable.RotateDirectionType.ROTATE_TO;
             rotator.RotateTo = 120f;
-            rotator.RotationStep = 45f;
-            rotator.RotateTime = 0.5f;
+            rotator.RotationStep = 30f;
+            rotator.RotateTime = 0.25f;
             Engine.LoadScene();
             rotator.Init(1f);
             Assert.Equal(30, rotator.LastRotationPos);
 
-            // Each step waits 0.5 s and turns for 0.1 s: two steps there, two back.
+            // Each step waits 0.25 s and turns for 0.1 s: three steps there, three back.
             List<int> positions = new List<int>();
-            Run(0.65f);
+            Run(0.4f);
             positions.Add(rotator.LastRotationPos);
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < 5; i++)
             {
-                Run(0.6f);
+                Run(0.35f);
                 positions.Add(rotator.LastRotationPos);
             }
-            Assert.Equal(new[] { 75, 120, 75, 30 }, positions);
+            Assert.Equal(new[] { 60, 90, 120, 90, 60, 30 }, positions);
 
             Run(0.5f);
             Assert.True(rotator.IsMoving());

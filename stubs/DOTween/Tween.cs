@@ -105,7 +105,7 @@ namespace DG.Tweening
             }
             else
             {
-                done = m_loops >= 0 && inner >= m_duration * m_loops;
+                done = m_loops >= 0 && (inner >= m_duration * m_loops || _time >= FullDuration);
                 loop = done ? m_loops - 1 : (int)(inner / m_duration);
                 position = done ? 1f : (inner - loop * m_duration) / m_duration;
             }
@@ -287,7 +287,7 @@ namespace DG.Tweening
             {
                 int i = backwards ? m_children.Count - 1 - n : n;
                 Tween child = m_children[i];
-                float local = Math.Clamp(_time - m_positions[i], 0f, child.FullDuration);
+                float local = _time >= m_duration ? child.FullDuration : Math.Clamp(_time - m_positions[i], 0f, child.FullDuration);
                 if (local != child.m_time)
                 {
                     child.Goto(local, _callbacks);
