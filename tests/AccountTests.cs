@@ -223,7 +223,7 @@ namespace CannonRun.Tests
         }
 
         [Fact]
-        public void Achievement_MetOnTheResultScreen_IsUnlockedOnce_OfflineItStaysPending()
+        public void Achievement_MetOnTheResultScreen_IsUnlockedOnce_MetOfflineItIsReportedAtTheNextSignIn()
         {
             string folder = Host.NewFolder();
             BuiltScene scene = Host.StartBehindTheCheck(folder);
@@ -245,9 +245,8 @@ namespace CannonRun.Tests
             scene.MainMenu.AchievementButton.Click();
             Assert.Equal("Achievements:\n  achievement_ads_5: 100%", PlayGamesPlatform.LastShownUI);
 
-            // After a restart the saved achievement is not pending; one met while offline is neither
-            // reported nor stored and is unlocked once the connection is back; one of the result screen
-            // waits while playing.
+            // After a restart the saved achievement is not pending. One met while offline during a run is stored
+            // as triggered and leaves the pending list without being reported; one of the result screen waits.
             scene = Host.StartBehindTheCheck(folder);
             Assert.True(Connected);
             Assert.False(Pending("achievement_ads_5"));
@@ -257,21 +256,32 @@ namespace CannonRun.Tests
             scene.MainMenu.PlayButton.Click();
             Engine.Step(10);
 
-            Assert.True(Pending("achievement_height_100"));
-            Assert.DoesNotContain("achievement_height_100", Data.Achievements.Select(_a => (string)_a));
-            Engine.InternetReachable = true;
-            Engine.Step(5);
             Assert.False(Pending("achievement_height_100"));
             Assert.Contains("achievement_height_100", Data.Achievements.Select(_a => (string)_a));
             Assert.True(Pending("achievement_hearts_10"));
-
-            // Not connected, the button asks the player to connect.
             Engine.PressKey(KeyCode.Escape);
             Engine.Step();
             scene.Pause.MainMenuButton.Click();
             Engine.Step();
+            Engine.InternetReachable = true;
+            scene.MainMenu.AchievementButton.Click();
+            Assert.DoesNotContain("achievement_height_100", PlayGamesPlatform.LastShownUI);
+
+            // Signed out, a sign-in while offline fails and unlocks the menu; once the connection is back a
+            // sign-in reports it.
+            scene.MainMenu.GameServiceButton.Click();
+            Host.Seconds(1.1f);
+            Engine.InternetReachable = false;
+            scene.MainMenu.GameServiceButton.Click();
+            Engine.Step();
+            Assert.False(Connected);
+            Assert.True(scene.MainMenu.PlayButton.interactable);
+            Engine.InternetReachable = true;
+            SignIn(scene);
             scene.MainMenu.AchievementButton.Click();
             Assert.Contains("achievement_height_100: 100%", PlayGamesPlatform.LastShownUI);
+
+            // Not connected, the button asks the player to connect.
             scene.MainMenu.GameServiceButton.Click();
             Host.Seconds(1.1f);
             scene.MainMenu.AchievementButton.Click();

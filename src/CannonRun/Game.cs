@@ -213,6 +213,8 @@ namespace CannonRun
             if (achievement != null)
             {
                 Singleton<AchievementManager>.Instance.UnlockAchievement(achievement.Id);
+                Player.PersistentData.AddAchievementTriggered(achievement.Id);
+                Singleton<AchievementManager>.Instance.RemoveAchievementTrigger(achievement.Id);
             }
         }
 

@@ -10,8 +10,9 @@ namespace GooglePlayGames
     using UnityEngine.SocialPlatforms;
 
     /// <summary>
-    /// The Play Games client. Every call that reaches the service answers on a later frame; calls
-    /// that need a signed-in user fail when nobody is signed in. What the service keeps (the
+    /// The Play Games client. Every call that reaches the service answers on a later frame; a sign-in
+    /// fails without a connection, and calls that need a signed-in user fail when nobody is signed
+    /// in. What the service keeps (the
     /// sign-in, achievements, scores, saved games) lives in the statics, so it outlasts
     /// InitializeInstance and sign-out, and goes with Engine.Reset.
     /// </summary>
@@ -227,7 +228,7 @@ namespace GooglePlayGames
                 Log("authenticate");
                 ServiceAnswers.Later(() =>
                 {
-                    bool success = !s_failNextSignIn;
+                    bool success = !s_failNextSignIn && Application.internetReachability != NetworkReachability.NotReachable;
                     s_failNextSignIn = false;
                     s_signedIn |= success;
                     _callback(success);
