@@ -381,9 +381,21 @@ namespace CannonRun.Tests
             SaveProgress(28, 8);
             Data.Juice = 40;
             PressOnTheSaveTestPanel(scene, "12");
-            Host.StartBehindTheCheck(folder);
+            scene = Host.StartBehindTheCheck(folder);
             Assert.Equal(7, (int)Data.Hearts);
             Assert.Equal(25f, (float)Data.Juice);
+
+            // The file backup corrupted: the backup changes, not the main copy, and the next start takes the main copy.
+            SaveProgress(33, 3);
+            string main = Path.Combine(folder, SaveGameManager.SAVE_GAME_FILE);
+            string backup = Path.Combine(folder, SaveGameManager.BACKUP_SAVE_GAME_FILE);
+            byte[] mainBytes = File.ReadAllBytes(main);
+            byte[] backupBytes = File.ReadAllBytes(backup);
+            PressOnTheSaveTestPanel(scene, "10");
+            Assert.Equal(mainBytes, File.ReadAllBytes(main));
+            Assert.NotEqual(backupBytes, File.ReadAllBytes(backup));
+            Host.StartBehindTheCheck(folder);
+            Assert.Equal(3, (int)Data.Hearts);
         }
 
         [Fact]

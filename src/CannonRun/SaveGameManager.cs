@@ -339,14 +339,13 @@ namespace CannonRun
         }
 
         /// <summary>
-        /// Debug-only twin of SaveWithTags. It always writes SAVE_GAME_FILE, whatever name the
-        /// caller passes in.
+        /// Debug-only twin of SaveWithTags.
         /// </summary>
-        private bool SaveWithTagsCorrupted(PersistentPlayerData _data, ES2Settings _settings, ref ES2Writer _writer, bool _corruptStars)
+        private bool SaveWithTagsCorrupted(PersistentPlayerData _data, string _fileName, ES2Settings _settings, ref ES2Writer _writer, bool _corruptStars)
         {
             try
             {
-                _writer = ES2Writer.Create(SAVE_GAME_FILE, _settings);
+                _writer = ES2Writer.Create(_fileName, _settings);
                 
                 bool res;
                 DateTime theTime = DateTime.UtcNow;
@@ -643,13 +642,13 @@ namespace CannonRun
             }
             if (saveTypeName != "cloud")
             {
-                SaveWithTagsCorrupted(_data, settings, ref m_es2Writer, _corruptStars);
+                SaveWithTagsCorrupted(_data, _fileName, settings, ref m_es2Writer, _corruptStars);
                 m_es2Writer.Dispose();
                 m_es2Writer = null;
             }
             else
             {
-                SaveWithTagsCorrupted(_data, settings, ref m_es2Writer, _corruptStars);
+                SaveWithTagsCorrupted(_data, _fileName, settings, ref m_es2Writer, _corruptStars);
                 m_savedGameInterface.SaveGame(_fileName, CloudDataSaveCorrupted, m_es2Writer.stream.ReadAllBytes(), _data.Juice * 10000f);
             }
             GameServiceManager.Instance.ShowMessage("game data is now currupted and save to " + _fileName + " Type:" + saveTypeName, "Error");
