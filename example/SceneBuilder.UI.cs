@@ -123,7 +123,7 @@ namespace CannonRun.Example
             heart.TakeHeartFx = Fx("TakeHeartFx", heart.transform);
             heart.SpinTime = 2f;
             Fill(heart);
-            OnClick(heart.GetHeartButton, () => UIManager.SendGameEvent("ShowRewardedAd"));
+            OnClick(heart.GetHeartButton, Switch("GetExtraHeart", null, "ShowRewardedAd"));
             OnClick(heart.ContinueButton, Switch("GetExtraHeart", null, "CloseExtraHeartMenu"));
 
             Fill(Go("HeartAnimation", root).AddComponent<HeartAnimation>());

@@ -538,6 +538,7 @@ namespace CannonRun.Tests
             scene.MainMenu.FeedbackButton.Click();
             Assert.Equal(Game.STATE_FEEDBACK, State(scene));
             Back();
+            Assert.Equal(Game.STATE_MAIN_MENU, State(scene));
             Assert.False(scene.Feedback.gameObject.activeSelf);
             Assert.True(scene.MainMenu.gameObject.activeSelf);
 

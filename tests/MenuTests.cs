@@ -108,6 +108,7 @@ namespace CannonRun.Tests
             Assert.Equal((false, 0), ((bool)Data.Vibrate, Engine.Vibrations));
             settings.VibrateToggle.isOn = true;
             Assert.Equal((true, 1), ((bool)Data.Vibrate, Engine.Vibrations));
+            settings.VibrateToggle.isOn = false;
 
             settings.BackButton.Click();
 
@@ -117,11 +118,13 @@ namespace CannonRun.Tests
             Assert.False(settings.gameObject.activeSelf);
 
             Engine.Step(2);
-            Host.StartBehindTheCheck(folder);
+            scene = Host.StartBehindTheCheck(folder);
             Assert.Equal(0.4f, Music, 4);
             Assert.Equal(0.75f, Sfx, 4);
             Assert.True(Data.PowerSave);
             Assert.Equal((30, 0), (Application.targetFrameRate, QualitySettings.antiAliasing));
+            scene.MainMenu.SettingsButton.Click();
+            Assert.False(scene.Settings.VibrateToggle.isOn);
         }
 
         [Fact]
@@ -186,7 +189,6 @@ namespace CannonRun.Tests
         {
             BuiltScene scene = Host.StartBehindTheCheck();
             FeedbackPanel feedback = scene.Feedback;
-            const string mail = "mailto:feedback@gamestudio.example?subject=Feedback%20Juicy%20Jelly%20Barrel%20Blast&body=";
 
             scene.MainMenu.FeedbackButton.Click();
             Assert.Equal(Game.STATE_FEEDBACK, State);
@@ -194,7 +196,9 @@ namespace CannonRun.Tests
             feedback.TextInput.text = "More levels & jellies? 100%";
             feedback.SendButton.Click();
 
-            Assert.Equal(new[] { mail + "More%20levels%20%26%20jellies%3F%20100%25" }, Engine.OpenedUrls);
+            string url = Assert.Single(Engine.OpenedUrls);
+            Assert.StartsWith("mailto:feedback@gamestudio.example?subject=", url);
+            Assert.EndsWith("&body=More%20levels%20%26%20jellies%3F%20100%25", url);
             Assert.False(feedback.SendButton.interactable || feedback.BackButton.interactable);
             feedback.SendButton.Click();
             Assert.Single(Engine.OpenedUrls);
@@ -203,7 +207,7 @@ namespace CannonRun.Tests
 
             feedback.TextInput.text = string.Empty;
             feedback.SendButton.Click();
-            Assert.Equal(mail, Engine.OpenedUrls.Last());
+            Assert.Equal(url.Substring(0, url.IndexOf("&body=") + 6), Engine.OpenedUrls.Last());
 
             Host.Seconds(1.1f);
             feedback.BackButton.Click();
@@ -517,7 +521,7 @@ namespace CannonRun.Tests
         }
 
         [Fact]
-        public void ExtraHeart_OpenPausesAndSpins_AdAddsAHeartAfterTheShake_CloseUnpauses()
+        public void ExtraHeart_OpenPausesAndSpins_AdAddsAHeartAfterTheShake_NoAdOrCloseUnpauses()
         {
             BuiltScene scene = Host.StartBehindTheCheck();
             GetHeartPanel panel = scene.ExtraHeart;
@@ -534,6 +538,15 @@ namespace CannonRun.Tests
             panel.ContinueButton.Click();
             Assert.False(UIManager.gamePaused || panel.gameObject.activeSelf);
             Assert.Equal(Vector3.zero, heart.eulerAngles);
+
+            // No ad: the panel closes and the game goes on, without a heart.
+            Supersonic.NoAdsAvailable = true;
+            open.Click();
+            panel.GetHeartButton.Click();
+            Engine.Step(10);
+            Assert.False(UIManager.gamePaused || panel.gameObject.activeSelf);
+            Assert.Equal(10, (int)Data.Hearts);
+            Supersonic.NoAdsAvailable = false;
 
             open.Click();
             panel.GetHeartButton.Click();

@@ -293,6 +293,7 @@ namespace CannonRun
                 case STATE_FEEDBACK:
                     UIManager.HideUiElement("FeedbackMenu");
                     UIManager.ShowUiElement("MainMenu");
+                    UIManager.SendGameEvent("MainMenu");
                     break;
 
                 case STATE_RESULT:

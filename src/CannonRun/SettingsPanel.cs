@@ -229,6 +229,7 @@ namespace CannonRun
 
 	
 			PowerSaveToggle.isOn = Singleton<Game>.Instance.Player.PersistentData.PowerSave;
+			VibrateToggle.isOn = Singleton<Game>.Instance.Player.PersistentData.Vibrate;
 
 			// Called directly so the labels and audio match the loaded values, whether or not
 			// setting the slider value raised the change event.
