@@ -78,14 +78,17 @@ namespace CannonRun.Tests
         }
 
         [Fact]
-        public void LastState_ReturnsPastTheEntryTheCurrentStackedStatePushed()
+        public void LastState_GoesBackThroughTheStackedStatesInTurn()
         {
-            // Each stacked state pushes the state left before it, and LAST_STATE drops that entry
-            // first: from S2 it goes back to S0, and from S0 the entry left is the undefined start.
+            // Each stacked state pushes the state left before it: from S2 LAST_STATE goes back to
+            // S1, then to S0, where the entry left is the undefined start.
             FSM fsm = MakeFsm(new List<string>(), true, true, true);
             fsm.SetState(0);
             fsm.SetState(1);
             fsm.SetState(2);
+
+            fsm.SetState(FSM.LAST_STATE);
+            Assert.Equal(1, fsm.GetState());
 
             fsm.SetState(FSM.LAST_STATE);
             Assert.Equal(0, fsm.GetState());
@@ -184,6 +187,8 @@ namespace CannonRun.Tests
             string[] names = { generator.NextName, generator.NextName };
             Assert.Equal(new[] { "Abcd", "Bcd" }, names.OrderBy(_n => _n));
 
+            Assert.Throws<System.InvalidOperationException>(() => generator.NextName);
+
             generator.Reset();
             Assert.Contains(generator.NextName, names);
 
@@ -197,13 +202,19 @@ namespace CannonRun.Tests
         }
 
         [Fact]
-        public void FillCircle_TakesTheRowsOfTheCircle()
+        public void FillCircle_TakesTheRowsOfTheCircle_ThePoolThenHoldsTheFreeCells()
         {
             Grid2D grid = new Grid2D(1f, 10, 10);
 
             grid.FillCircle(5, 5, 2, 10, 10);
 
             Assert.Equal(new[] { "4,4", "5,4", "6,4", "3,5", "4,5", "5,5", "6,5", "4,6", "5,6", "6,6" }, TakenCells(grid));
+
+            System.Collections.ArrayList pool = new System.Collections.ArrayList { grid.GridXy[0] };
+            grid.UpdateGridPool(10, 10, ref pool);
+            grid.UpdateGridPool(10, 10, ref pool);
+            Assert.Equal(90, pool.Count);
+            Assert.All(pool.Cast<GridPoint>(), _p => Assert.True(_p.free));
         }
 
         [Fact]

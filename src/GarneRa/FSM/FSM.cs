@@ -41,6 +41,7 @@ namespace GarneRa.FSM
             m_states = new Hashtable();
             m_currentState = STATE_UNDEFINED;
             m_lastState = STATE_UNDEFINED;
+            m_nextState = STATE_UNDEFINED;
             m_stateStack = new ArrayList(MAX_STACKSIZE);
 
             DebugLogStateSwitches = _logStateSwitches;
@@ -126,7 +127,7 @@ namespace GarneRa.FSM
         {
             // When the pending target is LAST_STATE, reports the top of the stack instead; this
             // throws if the stack is empty.
-            return (m_nextState == LAST_STATE) ? (int) m_stateStack[m_stateStack.Count - 1] : m_nextState;
+            return (m_nextState == LAST_STATE) ? (int) m_stateStack[0] : m_nextState;
         }
 
         public List<FSMState> GetStatesByTargetState(int _targetStateId)
@@ -266,18 +267,18 @@ namespace GarneRa.FSM
                 return;
             }
 
-            // A stacked current state pushed an entry on entry, so that entry is removed first to
-            // return past it.
-            if (((FSMState) m_states[m_currentState]).Stack)
-            {
-                m_stateStack.RemoveAt(0);
-            }
-
+            // The top entry is the stacked state left before the current one.
             var newState = (int) m_stateStack[0];
-            // The popped state is removed here; SetState then pushes its own predecessor again.
             m_stateStack.RemoveAt(0);
 
             SetState(newState);
+
+            // A stacked state pushes the state just left on entry, so that entry is removed again
+            // to keep going back past it.
+            if (m_currentState == newState && ((FSMState) m_states[m_currentState]).Stack)
+            {
+                m_stateStack.RemoveAt(0);
+            }
         }
     }
 }

@@ -40,8 +40,7 @@ namespace GarneRa.utility
         }
 
         /// <summary>
-        /// Adds free cells to FreeGrid; the list passed in is only cleared, and FreeGrid is not
-        /// cleared first.
+        /// Fills the list passed in (FreeGrid, for one) with the free cells, clearing it first.
         /// </summary>
         public void UpdateGridPool(int _sizeX, int _sizeY, ref System.Collections.ArrayList _gridPoolXy)
         {
@@ -54,7 +53,7 @@ namespace GarneRa.utility
                     var gridIndex = y*_sizeX + x;
 
                     if (GridXy[gridIndex].free)
-                        FreeGrid.Add(GridXy[gridIndex]);
+                        _gridPoolXy.Add(GridXy[gridIndex]);
                 }
             }
         }

@@ -9,6 +9,11 @@ namespace GarneRa.utility
     /// </summary>
     public class MarkovNameGenerator
     {
+        /// <summary>
+        /// Names tried in a row for one new name before NextName gives up.
+        /// </summary>
+        private const int MAX_TRIES = 1000;
+
         private readonly Dictionary<string, List<char>> m_chains
             = new Dictionary<string, List<char>>();
 
@@ -88,8 +93,16 @@ namespace GarneRa.utility
             {
                 // Don't allow duplicate names.
                 string result;
+                var tries = 0;
                 do
                 {
+                    // Every name the samples allow may be handed out already, or all may be shorter
+                    // than the minimum length.
+                    if (tries++ >= MAX_TRIES)
+                    {
+                        throw new InvalidOperationException("No new name of at least " + this.m_minLength + " letters can be made from the samples.");
+                    }
+
                     // A random sample sets the target length and the starting token, so names are
                     // no longer than the longest sample.
                     var index = this.m_rnd.Next(this.m_samples.Count);
