@@ -31,7 +31,7 @@ namespace CannonRun
         /// <summary>
         /// Unity calls this when the animator leaves the state this behaviour is attached to.
         /// </summary>
-        void OnStateExit()
+        public override void OnStateExit(Animator _animator, AnimatorStateInfo _stateInfo, int _layerIndex)
         {
             if (m_onComplete != null)
             {

@@ -79,10 +79,11 @@ namespace UnityEngine
             {
                 return;
             }
+            AnimatorStateInfo exited = new AnimatorStateInfo(m_state);
             m_state = string.Empty;
             foreach (StateMachineBehaviour behaviour in m_behaviours.ToArray())
             {
-                Messages.Send(behaviour, "OnStateExit");
+                behaviour.OnStateExit(this, exited, 0);
             }
         }
 
@@ -115,8 +116,11 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>A script on an animator state; receives OnStateExit (found by name) when the state is left.</summary>
+    /// <summary>A script on an animator state; its OnStateExit override is called when the state is left.</summary>
     public class StateMachineBehaviour : ScriptableObject
     {
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
     }
 }
