@@ -331,6 +331,8 @@ namespace CannonRun.Tests
 
             // The second death costs two; the rewarded ad (no pause menu while it shows) adds two hearts and an aim.
             choice = DieOnTheRing(scene);
+            // Its splat, made while the first one still fades to black, has the jelly's colour.
+            Assert.NotEqual(Color.black, player.Visual.PaintSplat.GetComponent<Projector>().material.color);
             Assert.Equal("2", choice.NumHeartsText.text);
             Host.Seconds(0.5f);
             choice.ShowRewardedAdButton.Click();

@@ -243,14 +243,15 @@ public class PlayerVisual : MonoBehaviour
 
 		TrailRenderer.enabled = false;
 
-		// set splat color
 		Projector projector = PaintSplat.GetComponent<Projector>();		
-		projector.material.color = playerColor;
 
 		// Kill(true) completes the previous fade first, so its OnComplete hides the old splat
 		// before it is reused.
 		if (m_splatFade != null)
 			m_splatFade.Kill(true);
+
+		// set splat color
+		projector.material.color = playerColor;
 
 		PaintSplat.SetActive(true);
 		// The splat is placed at the parent's position, since this object may be offset within it.
