@@ -95,6 +95,7 @@ namespace CannonRun
             if (m_bpmTweener == null)
                 return;
             m_bpmTweener.Kill();
+            m_bpmTweener = null;
             transform.localScale = Vector3.one;
         }
 

@@ -88,9 +88,8 @@ public class PlayerVisual : MonoBehaviour
 	{
 		m_isHappy = false;
 		m_animator.SetTrigger("Shoot");
-		// A new enumerator instance is passed here, so this does not stop the running Blinking
-		// chain; blinking ends when m_isHappy is false at the next step.
-		StopCoroutine(Blinking());
+		// Stops the running Blinking chain, so a following StartLoad starts the only one.
+		StopAllCoroutines();
 
 		TrailRenderer.enabled = true;	
 	}
@@ -171,6 +170,7 @@ public class PlayerVisual : MonoBehaviour
 
 		// Kill(false) stops the tween without calling OnComplete, which ends the restart loop.
 		m_bpmTweener.Kill(false);
+		m_bpmTweener = null;
 	}
 
 	void RestartTriggerBeat()
