@@ -29,7 +29,7 @@ namespace CannonRun
 
 		public Material DefaultMaterial;
 
-		private Color32 m_defaultColor = new Color32(178, 126, 193, 1);
+		private Color32 m_defaultColor = new Color32(178, 126, 193, 255);
 		private int m_currentColorIndex;
 
 		#region PUBLIC METHODS

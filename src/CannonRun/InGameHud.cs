@@ -177,9 +177,9 @@ namespace CannonRun
             if (m_coolDownActive) return;
             m_coolDownActive = true;
             HelmetActiveIcon.SetActive(false);
-            HelmetButton.interactable = false;
             // Slides the button back in; it stays non-interactable until the fill completes.
             EnableHelmetButton(true);
+            HelmetButton.interactable = false;
             HelmetCooldownFill.fillAmount = 0f;
             // Fills from 0 to 1 over the cooldown time, then re-enables the button and clears the
             // flag.

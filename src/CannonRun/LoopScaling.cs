@@ -33,7 +33,7 @@ namespace CannonRun
     private void StartScaling()
     {
       // SetUpdate(true) uses unscaled time so the pulse keeps running while the game is paused.
-      m_RectTransform.DOSizeDelta(m_TargetSize, ScaleTime, false).SetLoops(-1, LoopType.Yoyo).SetEase(Ease.Linear).SetId("Scaling").SetUpdate(true);
+      m_RectTransform.DOSizeDelta(m_TargetSize, ScaleTime, false).SetLoops(Loop ? -1 : 1, LoopType.Yoyo).SetEase(Ease.Linear).SetId("Scaling").SetUpdate(true);
       
     }
 

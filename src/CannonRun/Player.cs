@@ -489,7 +489,7 @@ namespace CannonRun
             }
             if (colors != ColorsUnlocked)
             {
-                GoogleAnalyticsV4.instance.LogEvent("GameEvent", "JellyUnlocked" + JellysUnlocked, string.Empty, 1);
+                GoogleAnalyticsV4.instance.LogEvent("GameEvent", "ColorUnlocked" + ColorsUnlocked, string.Empty, 1);
             }
         }
 

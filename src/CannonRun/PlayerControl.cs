@@ -19,11 +19,12 @@ public class PlayerControl : MonoBehaviour
 	public void BlockInput(float _seconds)
 	{
 		m_inputBlocked = true;
+		m_inputBlocks++;
 
-		// Each call schedules its own unblock, so an earlier, shorter block can lift input before
-		// a later, longer one ends.
+		// Each call schedules its own unblock; input is lifted when the last running block ends.
 		DOVirtual.DelayedCall (_seconds, () => {
-			m_inputBlocked = false;
+			if (--m_inputBlocks == 0)
+				m_inputBlocked = false;
 		});
 	}
 
@@ -92,6 +93,7 @@ public class PlayerControl : MonoBehaviour
 	}
 
 	private bool m_inputBlocked;
+	private int m_inputBlocks;
 	private Cannon m_touchStartCannon;
 }
 }
