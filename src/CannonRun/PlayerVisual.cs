@@ -88,9 +88,8 @@ public class PlayerVisual : MonoBehaviour
 	{
 		m_isHappy = false;
 		m_animator.SetTrigger("Shoot");
-		// A new enumerator instance is passed here, so this does not stop the running Blinking
-		// chain; blinking ends when m_isHappy is false at the next step.
-		StopCoroutine(Blinking());
+		// Stops the running Blinking chain, so a following StartLoad starts the only one.
+		StopAllCoroutines();
 
 		TrailRenderer.enabled = true;	
 	}
@@ -171,6 +170,7 @@ public class PlayerVisual : MonoBehaviour
 
 		// Kill(false) stops the tween without calling OnComplete, which ends the restart loop.
 		m_bpmTweener.Kill(false);
+		m_bpmTweener = null;
 	}
 
 	void RestartTriggerBeat()
@@ -243,14 +243,15 @@ public class PlayerVisual : MonoBehaviour
 
 		TrailRenderer.enabled = false;
 
-		// set splat color
 		Projector projector = PaintSplat.GetComponent<Projector>();		
-		projector.material.color = playerColor;
 
 		// Kill(true) completes the previous fade first, so its OnComplete hides the old splat
 		// before it is reused.
 		if (m_splatFade != null)
 			m_splatFade.Kill(true);
+
+		// set splat color
+		projector.material.color = playerColor;
 
 		PaintSplat.SetActive(true);
 		// The splat is placed at the parent's position, since this object may be offset within it.
