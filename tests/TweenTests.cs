@@ -122,6 +122,7 @@ namespace CannonRun.Tests
             LoopScaling scaling = go.AddComponent<LoopScaling>();
             scaling.ScaleTo = 2f;
             scaling.ScaleTime = 0.5f;
+            scaling.Loop = true;
             scaling.PopIn = true;
             scaling.PopInTime = 0.25f;
             scaling.PopInDelay = 0.1f;
