@@ -122,6 +122,20 @@ namespace CannonRun.Tests
         }
 
         [Fact]
+        public void SignIn_WithoutPlayServices_FailsOnce_AndKeepsTheOptOut()
+        {
+            Managers();
+            AndroidJavaObject.PlayServicesResult = 1;
+
+            List<bool> results = new List<bool>();
+            GameServiceManager.Instance.SignIn(results.Add);
+            Engine.Step(2);
+
+            Assert.Equal(new[] { false }, results);
+            Assert.False(GameServiceManager.Instance.ConnectToGameServices());
+        }
+
+        [Fact]
         public void Load_PicksTheCopyWithTheMostJuice_FromEachOfTheThreePlaces()
         {
             Managers();

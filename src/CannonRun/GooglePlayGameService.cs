@@ -98,11 +98,12 @@ namespace CannonRun
 				Initalize();
 			}
 
-			// The failure callback fires here, but execution does not return, so the
-			// authentication below still runs. The callback can then be invoked a second time.
+			// Without the Play services the failure callback fires here and nothing is
+			// authenticated.
 			if(!m_serviceAvailable)
 			{
 				if(_signInCallback != null) _signInCallback(false);
+				return;
 			}
 			
 			if(!UnityEngine.Social.localUser.authenticated)

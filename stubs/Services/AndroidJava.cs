@@ -5,10 +5,19 @@ namespace UnityEngine
     /// A Java object of the given class. Only the members the game reaches are answered: the
     /// activity has no package name (no Android app runs here, so the licence check refuses), the
     /// package manager knows no installer, and Google Play services report available (0), since
-    /// the Play Games stand-in is there.
+    /// the Play Games stand-in is there, unless the host sets another result.
     /// </summary>
     public class AndroidJavaObject
     {
+        /// <summary>Host side: what isGooglePlayServicesAvailable answers (0 available, e.g. 1 missing on the device).</summary>
+        public static int PlayServicesResult;
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void HookEngine()
+        {
+            Engine.Resetting += () => PlayServicesResult = 0;
+        }
+
         public AndroidJavaObject(string _className)
         {
             ClassName = _className;
@@ -23,7 +32,7 @@ namespace UnityEngine
                 ("android.app.Activity", "getPackageName") => null,
                 ("android.app.Activity", "getPackageManager") => new AndroidJavaObject("android.content.pm.PackageManager"),
                 ("android.content.pm.PackageManager", "getInstallerPackageName") => null,
-                ("com.google.android.gms.common.GoogleApiAvailability", "isGooglePlayServicesAvailable") => 0,
+                ("com.google.android.gms.common.GoogleApiAvailability", "isGooglePlayServicesAvailable") => PlayServicesResult,
                 _ => throw new AndroidJavaException("java.lang.NoSuchMethodError: " + ClassName + "." + _methodName),
             };
             return result == null ? default : (T)result;
