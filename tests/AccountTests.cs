@@ -318,7 +318,14 @@ namespace CannonRun.Tests
             Assert.Contains("LEADERBOARD_ID_JUICE: Stand-in Player 40", boards);
             Assert.Contains("LEADERBOARD_ID_ADS_WATCHED: Stand-in Player 1", boards);
 
-            menu.GameServiceButton.Click();
+            // The next start signs in on boards that hold no score of the player's (the stand-in's go with the
+            // restart): no rank is shown.
+            scene = Host.StartBehindTheCheck(folder);
+            Engine.Step();
+            Assert.True(Connected);
+            Assert.False(scene.MainMenu.RankText.gameObject.activeSelf);
+
+            scene.MainMenu.GameServiceButton.Click();
             scene = Host.StartBehindTheCheck(folder);
             Assert.False(scene.MainMenu.RankText.gameObject.activeSelf);
         }

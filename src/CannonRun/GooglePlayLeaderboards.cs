@@ -73,7 +73,8 @@ namespace CannonRun
 
 		private void PlayerScoreLoaded(LeaderboardScoreData _scoreData)
 		{
-			if(_scoreData != null)
+			// Data without a player score (no entry of the player's on the board) gives no rank.
+			if(_scoreData != null && _scoreData.PlayerScore != null)
 			{
 				m_playerScore = _scoreData.PlayerScore;
 

@@ -161,16 +161,23 @@ namespace GooglePlayGames
         /// <summary>
         /// The user's all-time score and rank on the board (1 + the players with a higher best).
         /// The stand-in keeps one all-time public board per id, so only the id is read. Answers null
-        /// when there is no score to give: nobody signed in, or the user has none on that board.
+        /// when nobody is signed in; when the user has no score on that board, the data has no
+        /// player score, as the plug-in's has.
         /// </summary>
         public void LoadScores(string _leaderboardId, LeaderboardStart _start, int _rowCount, LeaderboardCollection _collection, LeaderboardTimeSpan _timeSpan, Action<LeaderboardScoreData> _callback)
         {
             Log("load scores " + _leaderboardId);
             ServiceAnswers.Later(() =>
             {
-                if (!s_signedIn || !s_boards.TryGetValue(_leaderboardId, out Dictionary<string, long> board) || !board.TryGetValue(UserId, out long best))
+                if (!s_signedIn)
                 {
                     _callback(null);
+                    return;
+                }
+
+                if (!s_boards.TryGetValue(_leaderboardId, out Dictionary<string, long> board) || !board.TryGetValue(UserId, out long best))
+                {
+                    _callback(new LeaderboardScoreData(null));
                     return;
                 }
 
