@@ -166,6 +166,12 @@ namespace CannonRun.Tests
             SaveGameManager.Instance.SaveBackup(Data(10, 4));
             Engine.Step(6);
 
+            // A backup asked for while a load runs cannot compare with the stored one, so it keeps it.
+            SaveGameManager.Instance.Load(_data => { });
+            SaveGameManager.Instance.SaveBackup(Data(5, 2));
+            Host.StepUntil(() => SaveGameManager.Instance.Fsm.GetState() == SaveGameManager.STATE_IDLE);
+            Engine.Step();
+
             // The save test panel writes the main copies with an unknown achievement, so none of them is valid.
             TestSaveGamePanel panel = new GameObject("TestSaveGamePanel").AddComponent<TestSaveGamePanel>();
             panel.PressedButton("11");

@@ -553,10 +553,11 @@ namespace CannonRun
 
         /// <summary>
         /// Reads the current backups first; SaveBackupAll keeps them if they hold more Juice.
+        /// While a load runs they cannot be read, so nothing is written then.
         /// </summary>
         public void SaveBackup(PersistentPlayerData _newData)
         {
-            if (_newData == null)
+            if (_newData == null || Fsm.GetState() != STATE_IDLE)
                 return;
             
             m_newBackupData = _newData;
