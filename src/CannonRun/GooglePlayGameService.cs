@@ -115,13 +115,12 @@ namespace CannonRun
 
 				m_signInCallback = _signInCallback;
 
-				// The timeout tween starts only after Authenticate. If the result arrives first,
-				// it still kills the tween through the reference stored on the previous call.
-				UnityEngine.Social.localUser.Authenticate(OnGooglePlayConnectionResult);
-
 				// After 15 seconds without authentication, SignInTimedOut reports false. A result
-				// that arrives later is then ignored and treated as not connected.
+				// that arrives later is then ignored and treated as not connected. The timeout
+				// starts before Authenticate, so a result that arrives at once kills this tween.
 				m_timeOutTween = DOVirtual.DelayedCall(TIME_OUT, SignInTimedOut);
+
+				UnityEngine.Social.localUser.Authenticate(OnGooglePlayConnectionResult);
 			}
 			else if(_signInCallback != null)
 			{

@@ -86,6 +86,8 @@ namespace CannonRun
 				if(m_leaderboardRankCallback != null) 
 					m_leaderboardRankCallback(-1);
 			}
+
+			m_leaderboardRankCallback = null;
 		}
 	}
 }
