@@ -250,7 +250,7 @@ namespace CannonRun
                 ShowedGameServiceConnectReward = _reader.TagExists("ShowedGameServiceConnectReward") ? _reader.Read<double>("ShowedGameServiceConnectReward") : 0;
 
                 PowerSave = _reader.TagExists("PowerSave") ? _reader.Read<bool>("PowerSave") : false;
-                Vibrate = _reader.TagExists("Vibrate") ? _reader.Read<bool>("Vibrate") : false;
+                Vibrate = _reader.TagExists("Vibrate") ? _reader.Read<bool>("Vibrate") : true;
                 DoubleJuice = _reader.TagExists("DoubleJuice") ? _reader.Read<bool>("DoubleJuice") : false;
                 JellyPackage = _reader.TagExists("JellyPackage") ? _reader.Read<bool>("JellyPackage") : false;
                 GameServiceConnectReward = _reader.TagExists("GameServiceConnectReward") ? _reader.Read<int>("GameServiceConnectReward") : 0;
@@ -317,7 +317,7 @@ namespace CannonRun
                 _writer.Write(ValidateBelowZero((int)SelectedColor), "SelectedColor");
 
                 _writer.Write((bool)TutorialHelmet, "TutorialHelmet");
-                _writer.Write(ValidateBelowZero((double)LastPlayTime + (double)PlayTime), "PlayTime");
+                _writer.Write(ValidateBelowZero((double)PlayTime), "PlayTime");
                 _writer.Write((bool)BestQuality, "BestQuality");
                 _writer.Write((bool)PowerSave, "PowerSave");
                 _writer.Write((bool)Vibrate, "Vibrate");
