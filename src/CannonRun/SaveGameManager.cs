@@ -164,12 +164,13 @@ namespace CannonRun
         /// </summary>
         private bool LoadWithTags(PersistentPlayerData _playerData, ES2Settings _settings, string _fileName, byte[]   _data)
         {
+            ES2Reader reader = null;
             try
             {
                 if (_data == null && !ES2.Exists(_fileName, _settings))
                     return false;
 
-                var reader = _data == null ? ES2Reader.Create(_fileName, _settings) : ES2Reader.Create(_data, _settings);
+                reader = _data == null ? ES2Reader.Create(_fileName, _settings) : ES2Reader.Create(_data, _settings);
                 // Overwritten two lines below; a copy with no TimeStamp tag ends up at 0.
                 TimeStamp = (DateTime.UtcNow.Ticks / 10000);
                 // Copies written before the Version tag existed read as version 0.
@@ -195,6 +196,8 @@ namespace CannonRun
             }
             catch (Exception e)
             {
+                if (reader != null)
+                    reader.Dispose();
                 GameServiceManager.Instance.ShowMessage(e.Message, "Error");
                 return false;
             }
@@ -228,11 +231,12 @@ namespace CannonRun
 
         public byte[] GetSaveFileData()
         {
-            // The existence check uses default settings while the read uses PlayerPrefs settings.
-            if (!ES2.Exists(SAVE_GAME_FILE))
+            if (!ES2.Exists(SAVE_GAME_FILE, m_prefSettings))
                 return null;
             var reader = ES2Reader.Create(SAVE_GAME_FILE, m_prefSettings);
-            return reader.stream.ReadAllBytes();
+            byte[] data = reader.stream.ReadAllBytes();
+            reader.Dispose();
+            return data;
         }
 
         /// <summary>
@@ -614,6 +618,9 @@ namespace CannonRun
         
         private void SaveAll(PersistentPlayerData _data)
         {   
+            // A writer still waiting for its cloud callback has handed over its bytes already.
+            if (m_es2Writer != null)
+                m_es2Writer.Dispose();
             if (!SaveWithTags(_data, SAVE_GAME_FILE, m_prefSettings, ref m_es2Writer))
             {
                 if (m_es2Writer != null)
