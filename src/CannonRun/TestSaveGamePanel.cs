@@ -69,8 +69,9 @@ namespace CannonRun
                     break;
                 case BUTTON_CRR_ALL:
                     // Cloud backup and file copies are written without star corruption; prefs
-                    // copies are written with it.
+                    // copies and the cloud copy are written with it.
                     SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.CLOUD_DATA, false);
+                    SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.CLOUD_DATA, true);
                     SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.FILE_DATA, false);
                     SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.FILE_DATA, false);
                     SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.PREFS_DATA, true);
@@ -114,12 +115,16 @@ namespace CannonRun
         private void OnEnable()
         {
             // The tap handler is subscribed after a 0.25s delay, so the tap that opened the panel
-            // does not close it at once. It is never unsubscribed, so every enable adds another
-            // handler.
+            // does not close it at once. OnDisable removes it again.
             DOVirtual.DelayedCall(0.25f, () =>
             {
                 EasyTouch.On_SimpleTap += OnSimpleTap;
             });
+        }
+
+        private void OnDisable()
+        {
+            EasyTouch.On_SimpleTap -= OnSimpleTap;
         }
 
         private void OnSimpleTap(Gesture _gesture)
