@@ -122,6 +122,20 @@ namespace CannonRun.Tests
         }
 
         [Fact]
+        public void SignIn_WithoutPlayServices_FailsOnce_AndKeepsTheOptOut()
+        {
+            Managers();
+            AndroidJavaObject.PlayServicesResult = 1;
+
+            List<bool> results = new List<bool>();
+            GameServiceManager.Instance.SignIn(results.Add);
+            Engine.Step(2);
+
+            Assert.Equal(new[] { false }, results);
+            Assert.False(GameServiceManager.Instance.ConnectToGameServices());
+        }
+
+        [Fact]
         public void Load_PicksTheCopyWithTheMostJuice_FromEachOfTheThreePlaces()
         {
             Managers();
@@ -151,6 +165,12 @@ namespace CannonRun.Tests
             SignIn();
             SaveGameManager.Instance.SaveBackup(Data(10, 4));
             Engine.Step(6);
+
+            // A backup asked for while a load runs cannot compare with the stored one, so it keeps it.
+            SaveGameManager.Instance.Load(_data => { });
+            SaveGameManager.Instance.SaveBackup(Data(5, 2));
+            Host.StepUntil(() => SaveGameManager.Instance.Fsm.GetState() == SaveGameManager.STATE_IDLE);
+            Engine.Step();
 
             // The save test panel writes the main copies with an unknown achievement, so none of them is valid.
             TestSaveGamePanel panel = new GameObject("TestSaveGamePanel").AddComponent<TestSaveGamePanel>();

@@ -98,11 +98,12 @@ namespace CannonRun
 				Initalize();
 			}
 
-			// The failure callback fires here, but execution does not return, so the
-			// authentication below still runs. The callback can then be invoked a second time.
+			// Without the Play services the failure callback fires here and nothing is
+			// authenticated.
 			if(!m_serviceAvailable)
 			{
 				if(_signInCallback != null) _signInCallback(false);
+				return;
 			}
 			
 			if(!UnityEngine.Social.localUser.authenticated)
@@ -114,13 +115,12 @@ namespace CannonRun
 
 				m_signInCallback = _signInCallback;
 
-				// The timeout tween starts only after Authenticate. If the result arrives first,
-				// it still kills the tween through the reference stored on the previous call.
-				UnityEngine.Social.localUser.Authenticate(OnGooglePlayConnectionResult);
-
 				// After 15 seconds without authentication, SignInTimedOut reports false. A result
-				// that arrives later is then ignored and treated as not connected.
+				// that arrives later is then ignored and treated as not connected. The timeout
+				// starts before Authenticate, so a result that arrives at once kills this tween.
 				m_timeOutTween = DOVirtual.DelayedCall(TIME_OUT, SignInTimedOut);
+
+				UnityEngine.Social.localUser.Authenticate(OnGooglePlayConnectionResult);
 			}
 			else if(_signInCallback != null)
 			{
