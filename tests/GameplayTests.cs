@@ -422,12 +422,12 @@ namespace CannonRun.Tests
         [Fact]
         public void Result_CountsTheRun_FillsTheJuiceBar_DoublesByAd_ReturnsToTheMenu()
         {
-            // Level 1 of the juice bar (0 to 35 juice), 34 filled.
+            // Level 1 of the juice bar (35 to 70 juice), 34 filled.
             string folder = Host.NewFolder();
             BuiltScene scene = ToTheResult(_d =>
             {
                 _d.JuiceLevel = 1;
-                _d.Juice = 34;
+                _d.Juice = 69;
             }, folder);
             Player player = scene.Player;
             ResultPanel result = scene.Result;
@@ -442,7 +442,7 @@ namespace CannonRun.Tests
             Assert.Equal(2, (int)player.PersistentData.JuiceLevel);
             Assert.Equal(11, (int)player.PersistentData.Hearts);
             Assert.Equal(0, (int)player.PersistentData.AimHelper);
-            Assert.Equal(35f, (float)player.PersistentData.Juice);
+            Assert.Equal(70f, (float)player.PersistentData.Juice);
             // An ad is ready: double juice and the small continue button.
             Assert.True(result.ButtonDouble.gameObject.activeSelf);
             Assert.True(result.ButtonContinueSmall.gameObject.activeSelf);
@@ -450,7 +450,7 @@ namespace CannonRun.Tests
 
             result.ButtonDouble.Click();
             Host.StepUntil(() => Counted(scene) && result.DoubleJuiceIcon.activeSelf);
-            Assert.Equal(36f, (float)player.PersistentData.Juice);
+            Assert.Equal(71f, (float)player.PersistentData.Juice);
             Assert.True(result.ButtonContinueBig.gameObject.activeSelf);
             Assert.False(result.ButtonDouble.gameObject.activeSelf);
 
@@ -458,18 +458,18 @@ namespace CannonRun.Tests
             Assert.Equal(Game.STATE_MAIN_MENU, State(scene));
             Assert.True(scene.MainMenu.gameObject.activeSelf && !result.gameObject.activeSelf);
             PersistentPlayerData saved = Menu(null, folder).Player.PersistentData;
-            Assert.Equal(36f, (float)saved.Juice);
+            Assert.Equal(71f, (float)saved.Juice);
             Assert.Equal(meters, (int)saved.MaxHeight);
         }
 
         [Fact]
         public void Result_OwnedDoubleJuiceCountsTwiceByItself_EveryThirdLevelGivesAnAimHelper()
         {
-            // Level 3 of the juice bar (70 to 105), 104 filled; Double Juice bought.
+            // Level 3 of the juice bar (105 to 140), 34 filled; Double Juice bought.
             BuiltScene scene = ToTheResult(_d =>
             {
                 _d.JuiceLevel = 3;
-                _d.Juice = 104;
+                _d.Juice = 139;
                 _d.DoubleJuice = true;
             });
             PersistentPlayerData data = scene.Player.PersistentData;
@@ -479,7 +479,7 @@ namespace CannonRun.Tests
             Assert.Equal(4, (int)data.JuiceLevel);
             Assert.Equal(1, (int)data.AimHelper);
             Assert.Equal(10, (int)data.Hearts);
-            Assert.Equal(106f, (float)data.Juice);
+            Assert.Equal(141f, (float)data.Juice);
             Assert.Equal("+ 2", scene.Result.BottlesText.text);
             Assert.True(scene.Result.ButtonContinueBig.gameObject.activeSelf);
             Assert.False(scene.Result.ButtonDouble.gameObject.activeSelf);

@@ -530,15 +530,15 @@ namespace CannonRun
 		}
 
 		/// <summary>
-		/// Sums the cost of every level below _juiceLevel, so it gives the total juice spent to
-		/// reach that level. The loop is linear in the level, and it runs twice each time juice is
-		/// counted.
+		/// Sums the cost of every level up to and including _juiceLevel, so it gives the total juice
+		/// spent to complete that level. The loop is linear in the level, and it runs twice each
+		/// time juice is counted.
 		/// </summary>
 		private int CalculateAccmulatedValue(int _juiceLevel)
 		{
 			int accumValue = 0;
 
-			for(int i = 0; i < _juiceLevel; i++)
+			for(int i = 0; i <= _juiceLevel; i++)
 			{
 				accumValue += CalculateJuiceNeeded(i);
 			}
