@@ -262,6 +262,32 @@ namespace CannonRun.Tests
         }
 
         [Fact]
+        public void Shop_BeforeTheStoreListHasLoaded_BuyButtonsStayLocked_UntilTheListComes()
+        {
+            // The game starts offline, so the store's product list has not loaded when the shop opens.
+            Engine.Reset();
+            Engine.PersistentDataPath = Host.NewFolder();
+            BuiltScene scene = SceneBuilder.Build();
+            Engine.InternetReachable = false;
+            Engine.LoadScene();
+            Engine.Step();
+            scene.Game.GameFsm.SetState(Game.STATE_INIT);
+            Host.StepUntil(() => State == Game.STATE_MAIN_MENU);
+            scene.MainMenu.ShopButton.Click();
+            ShopNotification shop = Shown<ShopNotification>(scene);
+
+            Assert.All(shop.BuyProductButtons, _b => Assert.False(_b.interactable));
+            shop.BuyProductButtons[1].Click();
+            Assert.False(shop.WaitPanel.activeSelf);
+            Assert.Equal((1f, 1f), (Music, Sfx));
+
+            Engine.InternetReachable = true;
+            Host.Seconds(3.1f);
+            Assert.All(shop.BuyProductButtons, _b => Assert.True(_b.interactable));
+            Assert.Equal("1.99 USD", shop.PriceTexts[0].text);
+        }
+
+        [Fact]
         public void Shop_PaidHelmetPackAndUnlocks_AreGrantedAndTheirButtonsHidden()
         {
             BuiltScene scene = Host.StartBehindTheCheck();

@@ -275,11 +275,6 @@ namespace CannonRun
     {
       this.Products = Singleton<InAppPurchasesManager>.Instance.Products;
 
-      if (this.Products == null)
-      {
-        return;
-      }
-
       int productCount = Singleton<InAppPurchasesManager>.Instance.ProductIdsConsumable.Length + Singleton<InAppPurchasesManager>.Instance.ProductIdsNonConsumable.Length;
 
       if ( this.Products == null ||
@@ -321,6 +316,11 @@ namespace CannonRun
       this.HeartPacketAmount1.text = "+" + PackageItems[1];
       this.HeartPacketAmount2.text = "+" + PackageItems[2];
       this.HelmPacketAmount.text = "+" + PackageItems[3];
+
+      if (this.Products == null)
+      {
+        return;
+      }
 
       int index = 0;
 

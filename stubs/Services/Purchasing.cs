@@ -197,8 +197,16 @@ namespace UnityEngine.Purchasing
         public static void Initialize(IStoreListener _listener, ConfigurationBuilder _builder)
         {
             ProductDefinition[] definitions = _builder.Products.ToArray();
-            ServiceAnswers.Later(() =>
+            Action answer = null;
+            answer = () =>
             {
+                // As the real one, no connection is no failure: the product list comes once it is back.
+                if (Application.internetReachability == NetworkReachability.NotReachable)
+                {
+                    ServiceAnswers.Later(answer);
+                    return;
+                }
+
                 if (definitions.Length == 0)
                 {
                     _listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
@@ -207,7 +215,8 @@ namespace UnityEngine.Purchasing
 
                 Product[] products = definitions.Select(MakeProduct).ToArray();
                 _listener.OnInitialized(new StoreController(_listener, products), new ExtensionProvider());
-            });
+            };
+            ServiceAnswers.Later(answer);
         }
 
         private static Product MakeProduct(ProductDefinition _definition)
