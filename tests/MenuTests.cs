@@ -410,6 +410,7 @@ namespace CannonRun.Tests
             BuiltScene scene = Host.StartBehindTheCheck();
             Player player = scene.Player;
             Data.LastSpecialOffer = 1;
+            Data.LastDailyReward = 0;
             StartRun(scene);
             MissTheShot(scene);
 
@@ -425,6 +426,8 @@ namespace CannonRun.Tests
             Assert.Equal(Game.STATE_SPECIAL_OFFER, State);
             Assert.True(UIManager.gamePaused);
             Assert.Equal(0, (int)Data.LastSpecialOffer);
+            // The special offer leaves the daily reward due.
+            Assert.Equal(0d, (double)Data.LastDailyReward);
             Assert.False(offer.ContinueButton.gameObject.activeSelf);
             Engine.PressKey(KeyCode.Escape);
             Engine.Step(2);

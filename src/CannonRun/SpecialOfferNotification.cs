@@ -96,6 +96,12 @@ namespace CannonRun
       else
       {
         this.ContinueButton.gameObject.SetActive(true);
+
+        Player player = Singleton<Game>.Instance.Player;
+        // Stored as local-time milliseconds since DateTime.MinValue. Opening the daily reward
+        // marks it as given, however the popup is then closed.
+        player.PersistentData.LastDailyReward = (DateTime.Now - DateTime.MinValue).TotalMilliseconds;
+        player.Save();
       }
 
       this.TriggerBeatPulse();
@@ -193,12 +199,6 @@ namespace CannonRun
       this.HelmetsAddText.text = "+" + this.HelmetAdd.ToString();
 
       this.UpdateNumbers();
-
-      Player player = Singleton<Game>.Instance.Player;
-      // Stored as local-time milliseconds since DateTime.MinValue. Opening the popup marks the
-      // daily reward as given, however the popup is then closed.
-      player.PersistentData.LastDailyReward = (DateTime.Now - DateTime.MinValue).TotalMilliseconds;
-      player.Save();
     }
 
     private void UpdateNumbers()
