@@ -436,6 +436,12 @@ namespace CannonRun.Tests
             Button ad = offer.ShowRewardedAdButtons.Single(_b => _b.gameObject.activeSelf);
             var type = (SpecialOffer.OfferType)Array.IndexOf(offer.ShowRewardedAdButtons, ad);
             (int hearts, int aims, int helmets) = (Data.Hearts, Data.AimHelper, Data.Helmets);
+            // A skipped ad grants nothing and leaves the offer's button to tap again.
+            Supersonic.SkipsNextVideo = true;
+            ad.Click();
+            Host.Seconds(4f);
+            Assert.True(ad.interactable);
+            Assert.Equal(Game.STATE_SPECIAL_OFFER, State);
             ad.Click();
             Host.StepUntil(() => Shown<DieOrLiveNotification>(scene) != null);
 

@@ -136,11 +136,12 @@ namespace CannonRun
     }
 
     /// <summary>
-    /// The buttons stay disabled from here on, because a reset delay of 0 schedules no re-enable.
+    /// After a rewarded ad the buttons stay disabled from here on, because a reset delay of 0
+    /// schedules no re-enable. A failed or skipped ad enables them again.
     /// </summary>
     private void ShowRewardedAdDone(bool _success)
     {
-      this.SetButtonState(false, 0);
+      this.SetButtonState(!_success, 0);
 
       if (!_success)
       {

@@ -21,11 +21,15 @@ public class Supersonic
         {
             Agent = new Supersonic();
             NoAdsAvailable = false;
+            SkipsNextVideo = false;
         };
     }
 
     /// <summary>Host side: no ad network has an ad to fill (videos and interstitials do not load).</summary>
     public static bool NoAdsAvailable { get; set; }
+
+    /// <summary>Host side: the player closes the next rewarded video before its end, so it is closed unrewarded.</summary>
+    public static bool SkipsNextVideo { get; set; }
 
     public static Supersonic Agent { get; private set; } = new Supersonic();
 
@@ -76,7 +80,7 @@ public class Supersonic
         return m_rewardedVideoLoaded && !NoAdsAvailable;
     }
 
-    /// <summary>Opened, rewarded and closed on the next three frames; then the next video is loaded.</summary>
+    /// <summary>Opened, rewarded (unless skipped) and closed on the next three frames; then the next video is loaded.</summary>
     public void showRewardedVideo()
     {
         if (!isRewardedVideoAvailable())
@@ -86,12 +90,15 @@ public class Supersonic
         }
 
         m_rewardedVideoLoaded = false;
+        bool skipped = SkipsNextVideo;
+        SkipsNextVideo = false;
         ServiceAnswers.Later(() =>
         {
             SupersonicEvents.RewardedVideoAdOpened();
             ServiceAnswers.Later(() =>
             {
-                SupersonicEvents.RewardedVideoAdRewarded(new SupersonicPlacement());
+                if (!skipped)
+                    SupersonicEvents.RewardedVideoAdRewarded(new SupersonicPlacement());
                 ServiceAnswers.Later(() =>
                 {
                     SupersonicEvents.RewardedVideoAdClosed();
