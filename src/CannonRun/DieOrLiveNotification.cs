@@ -161,7 +161,7 @@ public class DieOrLiveNotification : MonoBehaviour
 		HeartAnimation heartAnimation = Singleton<Game>.Instance.UIContainer.GetComponentInChildren<HeartAnimation>(true);
 		heartAnimation.PlayAnimation(HeartAnimationDone, 1.5f, false);
 
-		TriggerBeatPulse ();
+		RestartTriggerBeat ();
 	}
 
 	private void HeartAnimationDone()
@@ -182,7 +182,7 @@ public class DieOrLiveNotification : MonoBehaviour
 
 		UpdateButtons();
 
-		TriggerBeatPulse ();
+		RestartTriggerBeat ();
 
 		// analytics
 		GoogleAnalyticsV4.instance.LogScreen("LiveOrDiePopup");
