@@ -340,10 +340,10 @@ namespace CannonRun.Tests
 
             Assert.Equal(Game.STATE_DRESSING_ROOM, State);
             DressingRoomNotification room = Shown<DressingRoomNotification>(scene);
-            Assert.True(room.JellyToggles[0].activeSelf);
             Assert.False(room.JellyToggles[1].activeSelf);
             Assert.Equal("50 m", room.JellyUnlockHeights[1].text);
             Host.Seconds(1.5f);
+            Assert.True(room.JellyToggles[0].activeSelf);
             Assert.False(room.JellyToggles[1].activeSelf || room.CloseButton.interactable);
             Host.Seconds(1.1f);
             Assert.True(room.JellyToggles[1].activeSelf);

@@ -219,10 +219,10 @@ namespace CannonRun
 
             for (int i = 0; i < JellyToggles.Length; ++i)
             {
-                // Only indices up to JellyUnlocksViewed are revealed here; the rest stay locked
-                // until UnlockJellys plays their effect. With JellyUnlocksViewed 2, indices 0 to 2
+                // Only indices below JellyUnlocksViewed are revealed here; the rest stay locked
+                // until UnlockJellys plays their effect. With JellyUnlocksViewed 2, indices 0 and 1
                 // are evaluated.
-                if (player.PersistentData.JellyUnlocksViewed >= i)
+                if (player.PersistentData.JellyUnlocksViewed > i)
                 {                    
                     // Unlocked when the best height reaches the threshold, e.g. MaxHeight 120
                     // against 100 m, or always with the package.
@@ -265,7 +265,7 @@ namespace CannonRun
             for (int i = 0; i < ColorToggles.Length; ++i)
             {
                 // Same reveal rule as InitJellys, driven by ColorUnlocksViewed.
-                if (player.PersistentData.ColorUnlocksViewed >= i)
+                if (player.PersistentData.ColorUnlocksViewed > i)
                 {                    
                     bool unlocked = player.PersistentData.MaxHeight >= player.ColorUnlockHeight[i] || player.PersistentData.JellyPackage;
 
