@@ -50,6 +50,8 @@ namespace CannonRun
             if (_enable)
                 return;
 
+            if (m_buttonEnabler != null)
+                m_buttonEnabler.Kill();
             m_buttonEnabler = DOVirtual.DelayedCall(_resetDelay, delegate()
             {
                 SetButtonState(true, 0f);
