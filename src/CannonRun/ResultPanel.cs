@@ -219,9 +219,9 @@ namespace CannonRun
 			else
 				m_remainingJuice = 0.0f;
 
-			// The amount counted in this pass (collected minus remaining) is divided by
+			// The remaining juice is subtracted from the collected amount after dividing by
 			// MinJuicePerSecond. The result is capped at CountDuration.
-			float time = System.Math.Min((m_juiceCollected - m_remainingJuice) / MinJuicePerSecond, CountDuration);
+			float time = System.Math.Min(m_juiceCollected - (m_remainingJuice / MinJuicePerSecond), CountDuration);
 
 			// When everything is sped up, no tweens run. Counters and fill jump to their end
 			// values, so a chain of level-ups resolves in one pass.
