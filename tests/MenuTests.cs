@@ -262,6 +262,32 @@ namespace CannonRun.Tests
         }
 
         [Fact]
+        public void Shop_BeforeTheStoreListHasLoaded_BuyButtonsStayLocked_UntilTheListComes()
+        {
+            // The game starts offline, so the store's product list has not loaded when the shop opens.
+            Engine.Reset();
+            Engine.PersistentDataPath = Host.NewFolder();
+            BuiltScene scene = SceneBuilder.Build();
+            Engine.InternetReachable = false;
+            Engine.LoadScene();
+            Engine.Step();
+            scene.Game.GameFsm.SetState(Game.STATE_INIT);
+            Host.StepUntil(() => State == Game.STATE_MAIN_MENU);
+            scene.MainMenu.ShopButton.Click();
+            ShopNotification shop = Shown<ShopNotification>(scene);
+
+            Assert.All(shop.BuyProductButtons, _b => Assert.False(_b.interactable));
+            shop.BuyProductButtons[1].Click();
+            Assert.False(shop.WaitPanel.activeSelf);
+            Assert.Equal((1f, 1f), (Music, Sfx));
+
+            Engine.InternetReachable = true;
+            Host.Seconds(3.1f);
+            Assert.All(shop.BuyProductButtons, _b => Assert.True(_b.interactable));
+            Assert.Equal("1.99 USD", shop.PriceTexts[0].text);
+        }
+
+        [Fact]
         public void Shop_PaidHelmetPackAndUnlocks_AreGrantedAndTheirButtonsHidden()
         {
             BuiltScene scene = Host.StartBehindTheCheck();
@@ -314,10 +340,10 @@ namespace CannonRun.Tests
 
             Assert.Equal(Game.STATE_DRESSING_ROOM, State);
             DressingRoomNotification room = Shown<DressingRoomNotification>(scene);
-            Assert.True(room.JellyToggles[0].activeSelf);
             Assert.False(room.JellyToggles[1].activeSelf);
             Assert.Equal("50 m", room.JellyUnlockHeights[1].text);
             Host.Seconds(1.5f);
+            Assert.True(room.JellyToggles[0].activeSelf);
             Assert.False(room.JellyToggles[1].activeSelf || room.CloseButton.interactable);
             Host.Seconds(1.1f);
             Assert.True(room.JellyToggles[1].activeSelf);
@@ -384,6 +410,7 @@ namespace CannonRun.Tests
             BuiltScene scene = Host.StartBehindTheCheck();
             Player player = scene.Player;
             Data.LastSpecialOffer = 1;
+            Data.LastDailyReward = 0;
             StartRun(scene);
             MissTheShot(scene);
 
@@ -399,6 +426,8 @@ namespace CannonRun.Tests
             Assert.Equal(Game.STATE_SPECIAL_OFFER, State);
             Assert.True(UIManager.gamePaused);
             Assert.Equal(0, (int)Data.LastSpecialOffer);
+            // The special offer leaves the daily reward due.
+            Assert.Equal(0d, (double)Data.LastDailyReward);
             Assert.False(offer.ContinueButton.gameObject.activeSelf);
             Engine.PressKey(KeyCode.Escape);
             Engine.Step(2);
@@ -407,6 +436,12 @@ namespace CannonRun.Tests
             Button ad = offer.ShowRewardedAdButtons.Single(_b => _b.gameObject.activeSelf);
             var type = (SpecialOffer.OfferType)Array.IndexOf(offer.ShowRewardedAdButtons, ad);
             (int hearts, int aims, int helmets) = (Data.Hearts, Data.AimHelper, Data.Helmets);
+            // A skipped ad grants nothing and leaves the offer's button to tap again.
+            Supersonic.SkipsNextVideo = true;
+            ad.Click();
+            Host.Seconds(4f);
+            Assert.True(ad.interactable);
+            Assert.Equal(Game.STATE_SPECIAL_OFFER, State);
             ad.Click();
             Host.StepUntil(() => Shown<DieOrLiveNotification>(scene) != null);
 

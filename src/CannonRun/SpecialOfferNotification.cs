@@ -96,6 +96,12 @@ namespace CannonRun
       else
       {
         this.ContinueButton.gameObject.SetActive(true);
+
+        Player player = Singleton<Game>.Instance.Player;
+        // Stored as local-time milliseconds since DateTime.MinValue. Opening the daily reward
+        // marks it as given, however the popup is then closed.
+        player.PersistentData.LastDailyReward = (DateTime.Now - DateTime.MinValue).TotalMilliseconds;
+        player.Save();
       }
 
       this.TriggerBeatPulse();
@@ -130,11 +136,12 @@ namespace CannonRun
     }
 
     /// <summary>
-    /// The buttons stay disabled from here on, because a reset delay of 0 schedules no re-enable.
+    /// After a rewarded ad the buttons stay disabled from here on, because a reset delay of 0
+    /// schedules no re-enable. A failed or skipped ad enables them again.
     /// </summary>
     private void ShowRewardedAdDone(bool _success)
     {
-      this.SetButtonState(false, 0);
+      this.SetButtonState(!_success, 0);
 
       if (!_success)
       {
@@ -193,12 +200,6 @@ namespace CannonRun
       this.HelmetsAddText.text = "+" + this.HelmetAdd.ToString();
 
       this.UpdateNumbers();
-
-      Player player = Singleton<Game>.Instance.Player;
-      // Stored as local-time milliseconds since DateTime.MinValue. Opening the popup marks the
-      // daily reward as given, however the popup is then closed.
-      player.PersistentData.LastDailyReward = (DateTime.Now - DateTime.MinValue).TotalMilliseconds;
-      player.Save();
     }
 
     private void UpdateNumbers()
