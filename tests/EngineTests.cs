@@ -115,6 +115,20 @@ namespace CannonRun.Tests
             camera.transform.position = new Vector3(5f, -95f, -10f);
             Engine.Step();
             Assert.InRange(-95f, endless.CurrentBackground.transform.position.y - 20f, endless.CurrentBackground.transform.position.y);
+
+            // Restarted on tile 0, a jump below every tile, then a climb onto the next tile; then jumps onto a
+            // tile's top edge and beside the tiles.
+            endless.StartLevel();
+            foreach (Vector2 at in new[] { new Vector2(5f, -10f), new Vector2(5f, -50f), new Vector2(5f, -30f), new Vector2(5f, 200f), new Vector2(15f, 200f) })
+            {
+                camera.transform.position = new Vector3(at.x, at.y, -10f);
+                Engine.Step();
+
+                float current = endless.CurrentBackground.transform.position.y;
+                Assert.InRange(at.y, current - 20f, current);
+                float[] tiles = endless.Backgrounds.Select(_go => _go.transform.position.y).OrderBy(_t => _t).ToArray();
+                Assert.Equal(new[] { current - 20f, current, current + 20f }, tiles);
+            }
         }
 
         [Fact]

@@ -132,8 +132,8 @@ namespace CannonRun
 		}
 
 		/// <summary>
-		/// Steps tile 0 one height at a time towards the camera until it contains it, then places
-		/// tiles 1 and 2 above and below; needs at least three tiles.
+		/// Steps tile 0 one height at a time towards the camera until it spans the camera's height,
+		/// then places tiles 1 and 2 above and below; needs at least three tiles.
 		/// </summary>
 		private void FixBackgroundPosition()
 		{
@@ -143,10 +143,13 @@ namespace CannonRun
 			
 			float currentY;
 			Vector3 pos;
-			while(!IsPlayerOnBackground(CurrentBackground.transform)) {
+			// Only the height is stepped, so only the height is compared; the top edge belongs to
+			// the tile above.
+			while(Camera.main.transform.position.y < CurrentBackground.transform.position.y - BackgroundSizeY ||
+			      Camera.main.transform.position.y >= CurrentBackground.transform.position.y) {
 				currentY = CurrentBackground.transform.position.y;
 				pos = CurrentBackground.transform.position;
-				pos.y = Camera.main.transform.position.y > currentY ? currentY + BackgroundSizeY : currentY - BackgroundSizeY;
+				pos.y = Camera.main.transform.position.y >= currentY ? currentY + BackgroundSizeY : currentY - BackgroundSizeY;
 				CurrentBackground.transform.position = pos;
 			}
 			currentY = CurrentBackground.transform.position.y;
@@ -158,6 +161,10 @@ namespace CannonRun
 			pos = m_bottomBackground.transform.position;
 			pos.y = currentY - BackgroundSizeY;
 			m_bottomBackground.transform.position = pos;
+			
+			// Cleared as in Update, so that a stale neighbour is not reused on the next tile change.
+			m_topBackground = null;
+			m_bottomBackground = null;
 		}
 
 		#endregion
