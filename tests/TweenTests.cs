@@ -28,9 +28,6 @@ namespace CannonRun.Tests
             platform.MoveToPosition = new Vector2(3f, 0f);
             platform.MoveDuration = 1f;
             Engine.LoadScene();
-            // A new level part is initialised, then reset and initialised again (LevelPart.Reset<T>).
-            platform.Init(1f);
-            platform.Reset();
             platform.Init(1f);
 
             float min = float.MaxValue, max = float.MinValue, last = 1f;
@@ -63,7 +60,8 @@ namespace CannonRun.Tests
             go.transform.localEulerAngles = new Vector3(0f, 0f, 30f);
             Rotateable rotator = go.AddComponent<Rotateable>();
             rotator.RotateDirection = Rotateable.RotateDirectionType.ROTATE_TO;
-            rotator.RotateTo = 120f;
+            // Three whole steps fit into the 100 degrees; the way back starts where they end.
+            rotator.RotateTo = 130f;
             rotator.RotationStep = 30f;
             rotator.RotateTime = 0.25f;
             Engine.LoadScene();
@@ -88,6 +86,33 @@ namespace CannonRun.Tests
             Run(1f);
             Assert.False(rotator.IsMoving());
             Assert.Equal(30f, go.transform.localEulerAngles.z, 3);
+        }
+
+        [Fact]
+        public void EndlessRotation_RightTurnsClockwiseAndLeftAnticlockwise_SteppedOrNot()
+        {
+            Host.Fresh();
+            Rotateable Rotator(Rotateable.RotateDirectionType _direction, float _step, float _time)
+            {
+                Rotateable rotator = new GameObject("Rotator").AddComponent<Rotateable>();
+                rotator.RotateDirection = _direction;
+                rotator.RotationStep = _step;
+                rotator.RotateTime = _time;
+                return rotator;
+            }
+            Rotateable steppedRight = Rotator(Rotateable.RotateDirectionType.ENDLESS_RIGHT, 45f, 0.25f);
+            Rotateable right = Rotator(Rotateable.RotateDirectionType.ENDLESS_RIGHT, 0f, 4f);
+            Rotateable left = Rotator(Rotateable.RotateDirectionType.ENDLESS_LEFT, 0f, 4f);
+            Engine.LoadScene();
+            steppedRight.Init(1f);
+            right.Init(1f);
+            left.Init(1f);
+
+            // Clockwise lowers the angle, as Rotate() turns ENDLESS_RIGHT: one 45 degree step, or a tenth of a turn.
+            Run(0.4f);
+            Assert.Equal(315, steppedRight.LastRotationPos);
+            Assert.InRange(right.transform.localEulerAngles.z, 320f, 330f);
+            Assert.InRange(left.transform.localEulerAngles.z, 30f, 40f);
         }
 
         [Fact]

@@ -22,10 +22,9 @@ namespace CannonRun
 
         public virtual void Init(float _difficulty) 
         {
-            // Runs before Difficulty is set, so the first Init uses a Difficulty of 0 and gives
-            // the tween zero duration.
-            InitMovement();
+            // Difficulty is set first, as the tween's duration is scaled by it.
             Difficulty = _difficulty;
+            InitMovement();
 
             if (transform.parent != null)
             {

@@ -159,15 +159,15 @@ namespace CannonRun
       }
       else if (RotateDirection == RotateDirectionType.ENDLESS_RIGHT)
       {
+        m_rotation = m_startRotation;
+        // Right turns clockwise, as in Rotate(); the stepped rotation takes its direction from this
+        // target too.
+        m_rotation.z = m_startRotation.z - 359f;
         if (RotationStep > 0)
         {
           // Example: step 45 gives 8 steps per full turn; with step 100 only 3 steps, covering 300
           // degrees.
           steps = (int)(360 / RotationStep);
-        }
-        else
-        {
-          m_rotation.z = m_startRotation.z + 359f;
         }
       }
       else if (RotateDirection == RotateDirectionType.ENDLESS_LEFT)
@@ -179,7 +179,7 @@ namespace CannonRun
         }
         else
         {
-          m_rotation.z = m_startRotation.z - 359f;
+          m_rotation.z = m_startRotation.z + 359f;
         }
       }
 
@@ -213,11 +213,10 @@ namespace CannonRun
           m_rotationSequence.Append(rotTween);
         }
 
-        // ROTATE_TO appends the same number of steps in the opposite direction so a Restart loop
-        // returns to the start pose.
+        // ROTATE_TO appends the same number of steps in the opposite direction, from where the
+        // forward steps ended, so a Restart loop returns to the start pose.
         if (RotateDirection == RotateDirectionType.ROTATE_TO)
         {
-          m_rotation.z = RotateTo;
           for (int i = 0; i < steps; ++i)
           {
             if (m_startRotation.z < rotTo)
