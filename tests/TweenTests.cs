@@ -138,6 +138,27 @@ namespace CannonRun.Tests
         }
 
         [Fact]
+        public void TurnCannonCogwheel_ShownAgainWhileShrinking_StaysShown()
+        {
+            Host.Fresh();
+            TurnCannonVisual visual = new GameObject("TurnCannonVisual").AddComponent<TurnCannonVisual>();
+            visual.TurnCannonButton = new GameObject("Button");
+            GameObject wheel = visual.TurnCannonWheel = new GameObject("Wheel");
+            Engine.LoadScene();
+            visual.Init();
+
+            // Off, then on again before the quarter-second shrink has ended.
+            visual.ToggleCogwheel(true);
+            Run(0.5f);
+            visual.ToggleCogwheel(false);
+            Run(0.1f);
+            visual.ToggleCogwheel(true);
+            Run(0.5f);
+            Assert.True(wheel.activeSelf);
+            Assert.Equal(Vector3.one, wheel.transform.localScale);
+        }
+
+        [Fact]
         public void LoopScaling_PopsInAndPulsesWhilePaused_DisableRestoresSize()
         {
             Host.Fresh();

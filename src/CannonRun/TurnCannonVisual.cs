@@ -26,6 +26,8 @@ namespace CannonRun
             // only after the tween ends.
             if (_isActive)
             {
+                // A shrink still running is killed uncompleted, so its callback cannot hide the wheel.
+                TurnCannonWheel.transform.DOKill();
                 TurnCannonWheel.SetActive(true);
                 TurnCannonWheel.transform.DOScale(_scale, 0.25f).SetEase(Ease.OutQuad);
             }
