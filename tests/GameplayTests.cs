@@ -275,6 +275,36 @@ namespace CannonRun.Tests
         }
 
         [Fact]
+        public void LevelPart_OnlyTheLowestCannonIsFirst_AResetPartBringsBackABrokenSlurpyWithoutItsEffect()
+        {
+            Host.LoadScene();
+            LevelPart part = new GameObject("Part").AddComponent<LevelPart>();
+            // Cannons laid out top down, and a slurpy.
+            Cannon[] cannons = new[] { 10f, 5f, 0f }.Select(_y =>
+            {
+                GameObject go = new GameObject("Cannon");
+                go.transform.SetParent(part.transform, false);
+                go.transform.localPosition = new Vector3(0f, _y, 0f);
+                go.AddComponent<BoxCollider>();
+                return go.AddComponent<Cannon>();
+            }).ToArray();
+            Obstacle slurpy = new GameObject("Slurpy").AddComponent<Obstacle>();
+            slurpy.Type = Obstacle.ObstacleType.SLURPY;
+            slurpy.transform.SetParent(part.transform, false);
+
+            part.Init();
+            Assert.Same(cannons[2], part.FirstCannon);
+            Assert.Equal(new[] { false, false, true }, cannons.Select(_c => _c.IsFirstCannon));
+
+            // Broken by the helmet, then the part is taken again.
+            slurpy.Destruct();
+            GameObject fx = ((ObstacleEnemyVisual)slurpy.Visual).FX;
+            Assert.True(fx.activeSelf);
+            part.Reset();
+            Assert.False(fx.activeSelf);
+        }
+
+        [Fact]
         public void AimPickup_AddsAnAimHelperThatShowsTheTrajectory_NoMoreAimPickupsWhileItIsOn()
         {
             BuiltScene scene = Menu(TutorialsDone);

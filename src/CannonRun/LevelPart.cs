@@ -38,9 +38,12 @@ namespace CannonRun
                 if(BottomPos > cannonHeight)
                 {
                     BottomPos = cannonHeight;
+                    // The cannon that was the lowest so far is no longer the first one.
+                    if (FirstCannon != null)
+                    {
+                        FirstCannon.IsFirstCannon = false;
+                    }
                     FirstCannon = cannon;
-                    // Every cannon that was the lowest so far when visited keeps IsFirstCannon
-                    // set, not only the final lowest one.
                     FirstCannon.IsFirstCannon = true;
                 }
 

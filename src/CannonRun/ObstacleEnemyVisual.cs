@@ -19,6 +19,9 @@ namespace CannonRun
         m_animator = ObstacleEnemyAsset.GetComponent<Animator>();
       }
 
+      // FX starts off each time the obstacle is reused.
+      FX.SetActive(false);
+
       // Completing old tweens first prevents a second hover loop stacking on reuse.
       ObstacleEnemyHover.transform.DOKill(true);
       ObstacleEnemyHover.transform.DOLocalMoveY(0.25f, 1.0f).
