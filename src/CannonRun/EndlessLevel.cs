@@ -167,10 +167,11 @@ namespace CannonRun
 		/// <param name="_objectPosition">Object position.</param>
 		public bool IsObjectOnLevelPart(Transform _levelPart, Vector3 _objectPosition)
 		{
-			// A part's position is its top edge and the part extends down by SizeY.
-			float end = _levelPart.position.y - _levelPart.gameObject.GetComponent<LevelPart>().SizeY;
+			// A part's position is its bottom edge and the part extends up by SizeY, as the parts
+			// are stacked upwards.
+			float end = _levelPart.position.y + _levelPart.gameObject.GetComponent<LevelPart>().SizeY;
 			float start = _levelPart.position.y;
-			return _objectPosition.y >= end && _objectPosition.y <= start;
+			return _objectPosition.y >= start && _objectPosition.y <= end;
 		}
 
 		public void ResetForContinue(Cannon _cannon)
@@ -517,7 +518,6 @@ namespace CannonRun
 					}	
 					return;
 				}
-				notification.OnClose();
 			}
 		}
 
