@@ -125,8 +125,8 @@ namespace CannonRun
           break;
       }
 
-      // sharedMaterial is changed, so every banner using this material shows the offset last set.
-      m_material = BannerAsset.GetComponent<Renderer>().sharedMaterial;
+      // The renderer's own material copy is changed, so other banners keep their strips.
+      m_material = BannerAsset.GetComponent<Renderer>().material;
       m_material.SetTextureOffset("_MainTex", uvOffset);
     }
 

@@ -143,12 +143,12 @@ namespace CannonRun
             TimeInCannon = 0f;
 
             // The collider is off for 0.1 s so the departing player does not trigger this cannon
-            // again.
+            // again; an exploding cannon keeps it off until it respawns.
             this.GetComponent<Collider>().enabled = false;
 
             DG.Tweening.DOVirtual.DelayedCall(0.1f, () =>
             {
-                this.GetComponent<Collider>().enabled = true;
+                this.GetComponent<Collider>().enabled = !Explode;
             });
 
             if (Explode)
