@@ -102,10 +102,10 @@ namespace GarneRa.FSM
         {
             // The source state must already be added, or the cast gives null and AddTransition
             // throws.
-            var targ = (FSMState) m_states[_id];
+            var sourceState = (FSMState) m_states[_id];
             FSMTransition trans = new FSMTransition {TransDelegate = _transitionDelegate, TargetState = _targetStateId, InterState = _interStateId};
 
-            targ.AddTransition(trans);
+            sourceState.AddTransition(trans);
         }
 
         public int GetState()
