@@ -52,7 +52,7 @@ namespace GarneRa.Effects
 
             if (ScaleX && ScaleY)
             {
-                var startSize = m_originalSize;
+                var targetSize = m_originalSize;
                 // Only this branch overwrites the cached scale; the tween already holds the
                 // target.
                 m_originalSize = new Vector3(0.0f, 0.0f, 1.0f);
@@ -61,20 +61,20 @@ namespace GarneRa.Effects
                 gameObject.transform.localScale = new Vector3(0.0f, 0.0f, 1.0f);
                 // With both axes set, the tween runs from (0,0,1) back to the authored scale after
                 // Delay seconds.
-                gameObject.transform.DOScale(startSize, Duration).SetDelay(Delay);
+                gameObject.transform.DOScale(targetSize, Duration).SetDelay(Delay);
             }
             else if (ScaleX)
             {
-                var startSize = m_originalSize.x;
+                var targetSize = m_originalSize.x;
                 // Only X starts at zero; Y keeps its authored value and Z is forced to 1.
                 gameObject.transform.localScale = new Vector3(0.0f, m_originalSize.y, 1.0f);
-                gameObject.transform.DOScaleX(startSize, Duration).SetDelay(Delay);
+                gameObject.transform.DOScaleX(targetSize, Duration).SetDelay(Delay);
             }
             else if (ScaleY)
             {
-                var startSize = m_originalSize.y;
+                var targetSize = m_originalSize.y;
                 gameObject.transform.localScale = new Vector3(m_originalSize.x, 0.0f, 1.0f);
-                gameObject.transform.DOScaleY(startSize, Duration).SetDelay(Delay);
+                gameObject.transform.DOScaleY(targetSize, Duration).SetDelay(Delay);
             }
             else
             {
