@@ -97,10 +97,10 @@ namespace GarneRa.utility
                     if (l + w >= _sizeX)
                         w -= (l+w - _sizeX);
 
-                    var hypo = (_posY - _radius + i)*_sizeX + l;
+                    var rowStart = (_posY - _radius + i)*_sizeX + l;
                     for (var j = 0; j < w; ++j)
                     {
-                        GridXy[hypo + j].free = false;
+                        GridXy[rowStart + j].free = false;
                     }
                 }
             }
