@@ -41,10 +41,10 @@ namespace GarneRa.utility
             this.m_minLength = _minLength;
 
             // Read the samples. 
-            foreach (var sampleNamesFile in _sampleNames)
+            foreach (var commaSeparatedNames in _sampleNames)
             {
                 // Each input string is a comma-separated list of names.
-                var sampleNames = sampleNamesFile.Split(',');
+                var sampleNames = commaSeparatedNames.Split(',');
                 foreach (var sampleName in sampleNames)
                 {
                     var cleaned = sampleName.Trim().ToUpper();
