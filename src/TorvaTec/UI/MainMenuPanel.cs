@@ -55,7 +55,7 @@ namespace TorvaTec.UI
             DOVirtual.DelayedCall(1.5f, CheckForConnectPopup);
             Player player = Singleton<Game>.Instance.Player;
             // Shows the unlock badge if any colour or jelly unlock has not been viewed yet.
-            bool showNotification = player.PersistentData.ColorUnlocksViewed < Singleton<Game>.Instance.Player.ColorsUnlocked || player.PersistentData.JellyUnlocksViewed < Singleton<Game>.Instance.Player.JellysUnlocked;
+            bool showNotification = player.PersistentData.ColorUnlocksViewed < player.ColorsUnlocked || player.PersistentData.JellyUnlocksViewed < player.JellysUnlocked;
             JellyIconStandard.SetActive(!showNotification);
             JellyIconUnlock.SetActive(showNotification);
         }
