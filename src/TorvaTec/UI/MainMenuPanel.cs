@@ -143,7 +143,7 @@ namespace TorvaTec.UI
 
         public void OpenDressingRoom()
         {
-            Singleton<Game>.Instance.GameFsm.SetState((int)Game.STATE_DRESSING_ROOM);
+            Singleton<Game>.Instance.GameFsm.SetState(Game.STATE_DRESSING_ROOM);
             GoogleAnalyticsV4.instance.LogEvent("GameEvent", "OpenDressingRoom", string.Empty, 0L);
             DoozyUI.UIManager.ShowNotification("UI/Notification_DressingRoom");
         }
@@ -196,7 +196,7 @@ namespace TorvaTec.UI
             {
                 var player = Singleton<Game>.Instance.Player;
                 player.UpdateAchievementsAndLeaderboards();
-                Singleton<Game>.Instance.GameFsm.SetState((int) Game.STATE_LOAD);
+                Singleton<Game>.Instance.GameFsm.SetState(Game.STATE_LOAD);
             }
         }
 
@@ -244,7 +244,7 @@ namespace TorvaTec.UI
             if (m_bpmTweenerBeat != null)
                 m_bpmTweenerBeat.Kill();
             // The pulse chain restarts itself only while the main menu is the active state.
-            if (Singleton<Game>.Instance.GameFsm.GetState() != (int)Game.STATE_MAIN_MENU)
+            if (Singleton<Game>.Instance.GameFsm.GetState() != Game.STATE_MAIN_MENU)
                 return;
             TriggerBeatPulse();
         }
@@ -257,7 +257,7 @@ namespace TorvaTec.UI
                 if (m_signingIn)
                     return;
 
-                if (Singleton<Game>.Instance.GameFsm.GetState() == (int)Game.STATE_MAIN_MENU)
+                if (Singleton<Game>.Instance.GameFsm.GetState() == Game.STATE_MAIN_MENU)
                 {
                     Player player = Singleton<Game>.Instance.Player;
                     // Once sign-in has finished and the menu is showing, the connect reward is
@@ -268,7 +268,7 @@ namespace TorvaTec.UI
                 }
             }
             // Leaving the main menu kills the pending beat tween so it stops the chain.
-            if (Singleton<Game>.Instance.GameFsm.GetState() == (int)Game.STATE_MAIN_MENU || m_bpmTweenerBeat == null)
+            if (Singleton<Game>.Instance.GameFsm.GetState() == Game.STATE_MAIN_MENU || m_bpmTweenerBeat == null)
                 return;
             m_bpmTweenerBeat.Kill();
             m_bpmTweenerBeat = null;
@@ -276,7 +276,7 @@ namespace TorvaTec.UI
 
         private void CheckForConnectPopup()
         {
-            if (Singleton<Game>.Instance.GameFsm.GetState() != (int)Game.STATE_MAIN_MENU)
+            if (Singleton<Game>.Instance.GameFsm.GetState() != Game.STATE_MAIN_MENU)
                 return;
 
             Player player = Singleton<Game>.Instance.Player;
