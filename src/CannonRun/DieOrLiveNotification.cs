@@ -150,7 +150,7 @@ public class DieOrLiveNotification : MonoBehaviour
 		// update player's data
 		player.PersistentData.Hearts += player.StandardRewardedadHearts;
 		player.PersistentData.AimHelper += player.StandardRewardedadAims;
-		Singleton<Game>.Instance.Player.Save ();
+		player.Save ();
 		// Refreshed before the pulse restarts so the pulse target uses the new heart count.
 		UpdateButtons ();			
 
