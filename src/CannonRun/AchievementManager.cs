@@ -18,7 +18,7 @@ namespace CannonRun
 		{
 			// Creates the Google Play backend on this object; every other method assumes this ran
 			// first, so LoadAchievements must follow it.
-			m_achievementsInterface = gameObject.AddComponent<GooglePlayAchievements>() as IAchievements;
+			m_achievementsInterface = gameObject.AddComponent<GooglePlayAchievements>();
 
 			LoadAchievements();
 		}
