@@ -92,7 +92,7 @@ namespace CannonRun
 				if(data.Id != _id)
 					continue;
 
-				m_achievementsInterface.AchievementList.Remove(data);
+				achievements.Remove(data);
 				break;
 			}
 		}
