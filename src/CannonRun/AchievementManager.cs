@@ -227,9 +227,9 @@ namespace CannonRun
 
 			for(int i = 0; i < achievements.Length; i++)
 			{
-				string tmp = achievements[i].Replace("\t",string.Empty);
+				string line = achievements[i].Replace("\t",string.Empty);
 
-				string[] csvSplit = tmp.Split(';');
+				string[] csvSplit = line.Split(';');
 
 				if(csvSplit[0] == string.Empty || csvSplit[0] == "\r")
 					continue;
