@@ -72,7 +72,7 @@ namespace CannonRun
 
       if (m_cannon.Type == Cannon.CannonType.TURN && null == TurnCannonVisual)
       {
-        TurnCannonVisual = Instantiate(TurnCannonVisualPrefab, transform, false) as TurnCannonVisual;
+        TurnCannonVisual = Instantiate(TurnCannonVisualPrefab, transform, false);
         if (null != TurnCannonVisual)
         {
           TurnCannonVisual.Init();
