@@ -159,10 +159,10 @@ namespace CannonRun
         return;
       }
 
-      AnimationStateChange onComplete = m_animator.GetBehaviour<AnimationStateChange>();
-      if (null != onComplete)
+      AnimationStateChange animStateChange = m_animator.GetBehaviour<AnimationStateChange>();
+      if (null != animStateChange)
       {
-        onComplete.SetOnComplete(_onComplete);
+        animStateChange.SetOnComplete(_onComplete);
       }
       else
       {
@@ -225,10 +225,10 @@ namespace CannonRun
 
       m_animator.SetTrigger("Loading");
 
-      AnimationStateChange onComplete = m_animator.GetBehaviour<AnimationStateChange>();
-      if (null != onComplete)
+      AnimationStateChange animStateChange = m_animator.GetBehaviour<AnimationStateChange>();
+      if (null != animStateChange)
       {
-        onComplete.SetOnComplete(_onComplete);
+        animStateChange.SetOnComplete(_onComplete);
       }
       else
       {
