@@ -18,7 +18,7 @@ namespace CannonRun
 		{
 			// Creates the Google Play backend on this object; every other method assumes this ran
 			// first, so LoadAchievements must follow it.
-			m_achievementsInterface = gameObject.AddComponent<GooglePlayAchievements>() as IAchievements;
+			m_achievementsInterface = gameObject.AddComponent<GooglePlayAchievements>();
 
 			LoadAchievements();
 		}
@@ -92,7 +92,7 @@ namespace CannonRun
 				if(data.Id != _id)
 					continue;
 
-				m_achievementsInterface.AchievementList.Remove(data);
+				achievements.Remove(data);
 				break;
 			}
 		}
@@ -227,9 +227,9 @@ namespace CannonRun
 
 			for(int i = 0; i < achievements.Length; i++)
 			{
-				string tmp = achievements[i].Replace("\t",string.Empty);
+				string line = achievements[i].Replace("\t",string.Empty);
 
-				string[] csvSplit = tmp.Split(';');
+				string[] csvSplit = line.Split(';');
 
 				if(csvSplit[0] == string.Empty || csvSplit[0] == "\r")
 					continue;
