@@ -80,7 +80,7 @@ namespace CannonRun
 				return;
 			}
 			float currentY = CurrentBackground.transform.position.y;
-			GameObject bottomBackground = null;
+			GameObject spareBackground = null;
 			// Sorts the other tiles into the one directly above, the one directly below, and one
 			// two heights away that can fill a missing slot.
 			for(int i = 0; i < Backgrounds.Length; ++i)
@@ -101,16 +101,16 @@ namespace CannonRun
 				}
 				if(System.Math.Abs(currentY - y - 2 * BackgroundSizeY) < GarneRa.utility.Math.TOLERANCE ||
 				   System.Math.Abs(currentY - y + 2 * BackgroundSizeY) < GarneRa.utility.Math.TOLERANCE) {
-					bottomBackground = Backgrounds[i];
+					spareBackground = Backgrounds[i];
 					continue;
 				}
 			}
-			if(bottomBackground != null)  {
+			if(spareBackground != null)  {
 				if(m_topBackground == null) {
-					m_topBackground = bottomBackground;
+					m_topBackground = spareBackground;
 				}
 				else if(m_bottomBackground == null) {
-					m_bottomBackground = bottomBackground;
+					m_bottomBackground = spareBackground;
 				}
 			}
 			
