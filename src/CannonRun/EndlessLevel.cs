@@ -237,7 +237,7 @@ namespace CannonRun
 				}
 				LevelPart levelPart;
 				if(!m_levelParts.ContainsKey(index)) {
-					levelPart = Instantiate(LevelPartPrefabs[index]) as LevelPart;
+					levelPart = Instantiate(LevelPartPrefabs[index]);
 					levelPart.name = LevelPartPrefabs[index].name;
 					levelPart.Init();
 					levelPart.transform.SetParent(transform, false);
@@ -261,7 +261,7 @@ namespace CannonRun
 
 		private void AddTutorialLevelPart(int _index)
 		{
-			LevelPart levelPart = Instantiate(TutorialLevelPrefabs[_index]) as LevelPart;
+			LevelPart levelPart = Instantiate(TutorialLevelPrefabs[_index]);
 			levelPart.name = "Tutorial" + m_levelParts.Count;
 			levelPart.Init();
 			levelPart.Reset();
@@ -282,7 +282,7 @@ namespace CannonRun
 		/// </summary>
 		private void AddTestLevelPart()
 		{
-			LevelPart levelPart = Instantiate(TestLevelPrefab) as LevelPart;
+			LevelPart levelPart = Instantiate(TestLevelPrefab);
 			levelPart.name = "LevelPart" + m_levelParts.Count;
 			levelPart.Init();
 			levelPart.Reset();
