@@ -350,7 +350,7 @@ namespace CannonRun
 			Pickup[] children = _levelPart.gameObject.GetComponentsInChildren<Pickup>(true);
 			for(int i = 0; i < children.Length; ++i) {
 				Pickup pickup = children[i];
-				children[i].gameObject.SetActive(true);
+				pickup.gameObject.SetActive(true);
 				pickup.Type = GetRandomPickup();
 				pickup.Init(1f);
 				if(m_superPickups) {
@@ -401,7 +401,7 @@ namespace CannonRun
                     return data.Type;
                 }
             }
-            return dataList[Random.Range(0, Game.Instance.Player.PickupsUnlocked)].Type;
+            return dataList[Random.Range(0, player.PickupsUnlocked)].Type;
 		}
 
 		#endregion
