@@ -229,8 +229,8 @@ namespace CannonRun
 				AddTestLevelPart();
 				return;
 			}
-			bool go = false;
-			while(!go) {
+			bool partAdded = false;
+			while(!partAdded) {
 				int index = GetRandomLevelPartIndex();
 				if(m_activeLevelParts.Contains(index)) {
 					continue;
@@ -253,7 +253,7 @@ namespace CannonRun
 				UpdatePickups(levelPart);
 				// Example: a part of size 20 at y 40 moves the next part to 63.5.
 				m_currentPos.y += (levelPart.SizeY + LEVEL_PART_OFFSET);
-				go = true;
+				partAdded = true;
 				SetObstacleTriggerCollision(levelPart, m_obstacleTriggerCollision);
 				continue;
 			}
@@ -438,7 +438,7 @@ namespace CannonRun
 				return;
 			}
 			Player player = Game.Instance.Player;
-			int indexCount = 0;
+			int currentPartIndex = 0;
 			for(int i = 0; i < m_activeLevelParts.Count; ++i) {
 				LevelPart levelPart = m_levelParts[m_activeLevelParts[i]];
 				if(levelPart == null) {
@@ -452,7 +452,7 @@ namespace CannonRun
 					continue;
 				}
 				CurrentLevelPart = levelPart;
-				indexCount = i;
+				currentPartIndex = i;
 				break;
 			}
 			
@@ -465,7 +465,7 @@ namespace CannonRun
 			LastLevelPart = CurrentLevelPart;			
 			// The oldest part is recycled only once the player is past the third active part,
 			// which keeps two parts below.
-			if(indexCount <= 2) {
+			if(currentPartIndex <= 2) {
 				return;
 			}	
 			RemoveOldLevelPart();
