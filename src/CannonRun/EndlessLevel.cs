@@ -317,7 +317,7 @@ namespace CannonRun
 			// Raises the cap when level 0 has fewer than four parts, so the loop in
 			// AddActiveLevelPart can still find an unused one.
 			if(difficulty == 0) {
-				if(m_levelPartsDifficultyList[difficulty].Count < 4) {
+				if(m_levelPartsDifficultyList[difficulty].Count < ACTIVE_LEVEL_PARTS) {
 					++difficulty;
 				}
 			}
