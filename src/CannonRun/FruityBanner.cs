@@ -58,7 +58,7 @@ namespace CannonRun
 			}
 			
 			m_currentFruit = player.PickupsUnlocked;
-			m_position.y = Pickup.DataList[m_currentFruit].Meter + 40f;
+			m_position.y = Pickup.DataList[m_currentFruit].Meter + EndlessLevel.START_POS;
 			transform.position = m_position;
 			
 			Visual.Init(BannerVisuals.TypeEnum.FRUIT_UNLOCK);
