@@ -78,7 +78,7 @@ namespace CannonRun
             {
                 UINotification notification = notifications[i];
                 UIManager.HideUiElement(notification.notificationContainer.elementNameReference.elementName);
-                Destroy(notification.gameObject, notifications[i].GetOutAnimationsTimeAndDelay());
+                Destroy(notification.gameObject, notification.GetOutAnimationsTimeAndDelay());
             }
         }
 
