@@ -129,11 +129,11 @@ namespace CannonRun
                 // Grants the current reward, then resets it to the base amount for any later
                 // request.
                 data.Hearts += player.GameServiceConnectReward;
-                player.PersistentData.GameServiceConnectReward = player.AmountForConnectionRequest;
+                data.GameServiceConnectReward = player.AmountForConnectionRequest;
 
                 player.Save();                    
 
-                Game.Instance.Player.UpdateAchievementsAndLeaderboards();
+                player.UpdateAchievementsAndLeaderboards();
                 
                 Game.Instance.HideAllNotifications();              
                 UIManager.ShowNotification("UI/Notification_ThankYou", 2f, true);        
