@@ -49,7 +49,7 @@ namespace CannonRun
 
 		public string GetUserName()
 		{
-			return ((UnityEngine.SocialPlatforms.IUserProfile) PlayGamesPlatform.Instance.localUser).userName;
+			return PlayGamesPlatform.Instance.localUser.userName;
 		}
 
 		public bool HasAppOriginalPackageName()
