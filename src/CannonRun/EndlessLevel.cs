@@ -229,15 +229,15 @@ namespace CannonRun
 				AddTestLevelPart();
 				return;
 			}
-			bool go = false;
-			while(!go) {
+			bool partAdded = false;
+			while(!partAdded) {
 				int index = GetRandomLevelPartIndex();
 				if(m_activeLevelParts.Contains(index)) {
 					continue;
 				}
 				LevelPart levelPart;
 				if(!m_levelParts.ContainsKey(index)) {
-					levelPart = Instantiate(LevelPartPrefabs[index]) as LevelPart;
+					levelPart = Instantiate(LevelPartPrefabs[index]);
 					levelPart.name = LevelPartPrefabs[index].name;
 					levelPart.Init();
 					levelPart.transform.SetParent(transform, false);
@@ -253,7 +253,7 @@ namespace CannonRun
 				UpdatePickups(levelPart);
 				// Example: a part of size 20 at y 40 moves the next part to 63.5.
 				m_currentPos.y += (levelPart.SizeY + LEVEL_PART_OFFSET);
-				go = true;
+				partAdded = true;
 				SetObstacleTriggerCollision(levelPart, m_obstacleTriggerCollision);
 				continue;
 			}
@@ -261,7 +261,7 @@ namespace CannonRun
 
 		private void AddTutorialLevelPart(int _index)
 		{
-			LevelPart levelPart = Instantiate(TutorialLevelPrefabs[_index]) as LevelPart;
+			LevelPart levelPart = Instantiate(TutorialLevelPrefabs[_index]);
 			levelPart.name = "Tutorial" + m_levelParts.Count;
 			levelPart.Init();
 			levelPart.Reset();
@@ -282,7 +282,7 @@ namespace CannonRun
 		/// </summary>
 		private void AddTestLevelPart()
 		{
-			LevelPart levelPart = Instantiate(TestLevelPrefab) as LevelPart;
+			LevelPart levelPart = Instantiate(TestLevelPrefab);
 			levelPart.name = "LevelPart" + m_levelParts.Count;
 			levelPart.Init();
 			levelPart.Reset();
@@ -317,7 +317,7 @@ namespace CannonRun
 			// Raises the cap when level 0 has fewer than four parts, so the loop in
 			// AddActiveLevelPart can still find an unused one.
 			if(difficulty == 0) {
-				if(m_levelPartsDifficultyList[difficulty].Count < 4) {
+				if(m_levelPartsDifficultyList[difficulty].Count < ACTIVE_LEVEL_PARTS) {
 					++difficulty;
 				}
 			}
@@ -350,7 +350,7 @@ namespace CannonRun
 			Pickup[] children = _levelPart.gameObject.GetComponentsInChildren<Pickup>(true);
 			for(int i = 0; i < children.Length; ++i) {
 				Pickup pickup = children[i];
-				children[i].gameObject.SetActive(true);
+				pickup.gameObject.SetActive(true);
 				pickup.Type = GetRandomPickup();
 				pickup.Init(1f);
 				if(m_superPickups) {
@@ -401,7 +401,7 @@ namespace CannonRun
                     return data.Type;
                 }
             }
-            return dataList[Random.Range(0, Game.Instance.Player.PickupsUnlocked)].Type;
+            return dataList[Random.Range(0, player.PickupsUnlocked)].Type;
 		}
 
 		#endregion
@@ -438,7 +438,7 @@ namespace CannonRun
 				return;
 			}
 			Player player = Game.Instance.Player;
-			int indexCount = 0;
+			int currentPartIndex = 0;
 			for(int i = 0; i < m_activeLevelParts.Count; ++i) {
 				LevelPart levelPart = m_levelParts[m_activeLevelParts[i]];
 				if(levelPart == null) {
@@ -452,7 +452,7 @@ namespace CannonRun
 					continue;
 				}
 				CurrentLevelPart = levelPart;
-				indexCount = i;
+				currentPartIndex = i;
 				break;
 			}
 			
@@ -465,7 +465,7 @@ namespace CannonRun
 			LastLevelPart = CurrentLevelPart;			
 			// The oldest part is recycled only once the player is past the third active part,
 			// which keeps two parts below.
-			if(indexCount <= 2) {
+			if(currentPartIndex <= 2) {
 				return;
 			}	
 			RemoveOldLevelPart();
