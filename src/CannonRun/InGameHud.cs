@@ -119,7 +119,7 @@ namespace CannonRun
             // The button stays hidden until more than five tutorial parts have been played.
             if (player.PersistentData.TutorialPartsPlayed <= 5) return;
             // Showing is refused with no helmets left, but hiding always goes through.
-            if (_enable && Singleton<Game>.Instance.Player.PersistentData.Helmets <= 0) return;
+            if (_enable && player.PersistentData.Helmets <= 0) return;
 
             HelmetActiveIcon.SetActive(false);
             // Fill amount is clamped to 0..1 by Unity, so this shows a full ring.
