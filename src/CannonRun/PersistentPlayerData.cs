@@ -389,7 +389,7 @@ namespace CannonRun
             _achievements = Validate(_achievements);
             
             //Check if the achievements actually exist. If not, remove them
-            List<string> intersections = new List<string>();
+            List<string> unknownAchievements = new List<string>();
             List<AchievementData> achievements = AchievementManager.Instance.AllAchievements;
             foreach (string achievementString in _achievements)
             {
@@ -405,13 +405,13 @@ namespace CannonRun
 
                 if (!found)
                 {
-                    intersections.Add(achievementString);
+                    unknownAchievements.Add(achievementString);
                 }
             }
 
-            foreach (string intersection in intersections)
+            foreach (string unknownAchievement in unknownAchievements)
             {
-                _achievements.Remove(intersection);
+                _achievements.Remove(unknownAchievement);
                 InvalidCount++;
             }
 
