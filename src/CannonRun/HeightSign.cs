@@ -68,8 +68,8 @@ namespace CannonRun
 
                 // Shown meters are the world height minus 40, so a sign at y 140 reads "100m";
                 // heights under 40 would read negative and stay offscreen.
-                int toPosition = (int)(m_position.y - 40f);
-                if (toPosition < 0)
+                int shownMeters = (int)(m_position.y - 40f);
+                if (shownMeters < 0)
                 {
                     // Keeps y in the offscreen position so the next check in Update still sees a
                     // sign below the view and moves it again.
@@ -81,7 +81,7 @@ namespace CannonRun
                     this.transform.position = m_position;
                 }
 
-                HeightText.text = toPosition + "m"; 
+                HeightText.text = shownMeters + "m"; 
             }
         }
     }
