@@ -115,19 +115,19 @@ namespace CannonRun
         {
             // Includes inactive children, so exploded cannons and collected pickups are reset too.
             T[] all = GetComponentsInChildren<T>(true);
-            foreach (T object_T in all)
+            foreach (T levelObject in all)
             {
-                object_T.Reset();
-                object_T.Init(Singleton<Game>.Instance.Player.Difficulty);
+                levelObject.Reset();
+                levelObject.Init(Singleton<Game>.Instance.Player.Difficulty);
             }
         }
 
         public void Init<T>() where T : ILevelObject
         {
             T[] all = GetComponentsInChildren<T>(true);
-            foreach (T object_T in all)
+            foreach (T levelObject in all)
             {
-                object_T.Init(Singleton<Game>.Instance.Player.Difficulty);
+                levelObject.Init(Singleton<Game>.Instance.Player.Difficulty);
             }
         }
 
