@@ -880,17 +880,17 @@ namespace CannonRun
                 return;
             }
             var heightLevels = Game.Instance.EndlessLevel.HeightLevels;
-            var oldDifficulty = Difficulty;
+            var newDifficulty = Difficulty;
             for (var k = 0; k < heightLevels.Length; k++)
             {
                 if (heightLevels[k]*2 < PersistentData.MaxHeight)
                 {
-                    oldDifficulty = DifficultyFactors[k+1];
+                    newDifficulty = DifficultyFactors[k+1];
                 }
             }
-            if (System.Math.Abs(Difficulty - oldDifficulty) > Math.TOLERANCE)
+            if (System.Math.Abs(Difficulty - newDifficulty) > Math.TOLERANCE)
             {
-                Difficulty = oldDifficulty;
+                Difficulty = newDifficulty;
             }
         }
 
