@@ -163,9 +163,9 @@ namespace CannonRun
 
             if (CurrentCannon.LastRotationPos != int.MaxValue)
             {
-                Vector3 tmp = savedRotation;
-                tmp.z = CurrentCannon.LastRotationPos;
-                CurrentCannon.transform.localEulerAngles = tmp;
+                Vector3 lastRotation = savedRotation;
+                lastRotation.z = CurrentCannon.LastRotationPos;
+                CurrentCannon.transform.localEulerAngles = lastRotation;
             }
 
             float radDegree = CurrentCannon.transform.eulerAngles.z * Mathf.Deg2Rad;
