@@ -42,9 +42,9 @@ public class PlayerVisual : MonoBehaviour
 		// Renderer.materials returns a copy of the array, so it has to be assigned back after the
 		// edits.
 		Material[] mat = MeshRenderer.materials;
-		Color rimColor = Singleton<GraphicsManager>.Instance.FresnelColors[(int)jellyColor];
+		Color rimColor = Singleton<GraphicsManager>.Instance.FresnelColors[jellyColor];
 		float fresnelValue = Singleton<GraphicsManager>.Instance.FresnelValues[(int)player.PersistentData.SelectedJelly];
-		Color jellyColorValue = Singleton<GraphicsManager>.Instance.JellyColors[(int)jellyColor];
+		Color jellyColorValue = Singleton<GraphicsManager>.Instance.JellyColors[jellyColor];
 
 		// Only NORMAL gets the rim colour; HELMET always uses the last entry of PlayerCharacters
 		// as its mesh.
@@ -52,7 +52,7 @@ public class PlayerVisual : MonoBehaviour
 		{
 		case Player.PlayerType.NORMAL:
 		{
-			MeshRenderer.sharedMesh = Singleton<GraphicsManager>.Instance.PlayerCharacters[(int)selectedJelly];
+			MeshRenderer.sharedMesh = Singleton<GraphicsManager>.Instance.PlayerCharacters[selectedJelly];
 			mat[0] = Singleton<GraphicsManager>.Instance.PlayerMaterials[0];
 			rimColor.a = fresnelValue;
 			// SetColor on the shared PlayerMaterials asset affects every renderer that uses it,
