@@ -43,7 +43,7 @@ public class PlayerVisual : MonoBehaviour
 		// edits.
 		Material[] mat = MeshRenderer.materials;
 		Color rimColor = Singleton<GraphicsManager>.Instance.FresnelColors[jellyColor];
-		float fresnelValue = Singleton<GraphicsManager>.Instance.FresnelValues[(int)player.PersistentData.SelectedJelly];
+		float fresnelValue = Singleton<GraphicsManager>.Instance.FresnelValues[selectedJelly];
 		Color jellyColorValue = Singleton<GraphicsManager>.Instance.JellyColors[jellyColor];
 
 		// Only NORMAL gets the rim colour; HELMET always uses the last entry of PlayerCharacters
