@@ -64,7 +64,7 @@ namespace CannonRun
     {
       Vector2 screenSize = m_camera.ScreenSizeInWorldCoordinates;
       float height = Singleton<Game>.Instance.Player.MaxHeight;
-      int indexForI = 0;
+      int previewIndex = 0;
 
       for (int i = 0; i < RECORD_COUNT; i++)
       {
@@ -77,26 +77,26 @@ namespace CannonRun
         // any wider preview only when the top of the screen is near the record.
         if (height + (screenSize.y * .5f) >= m_currentRecord - PREVIEW_METERS[i])
         {
-          indexForI = i;
+          previewIndex = i;
           break;
         }
       }
 
       // Moving and re-texting only on index change keeps the banner from resetting its animators
       // every frame.
-      if (indexForI == m_previewIndex)
+      if (previewIndex == m_previewIndex)
       {
         return;
       }
 
       // Example: record 300, preview 100 places the banner at 240; the +40 applies to every index.
-      m_position.y = m_currentRecord - PREVIEW_METERS[indexForI] + 40;
+      m_position.y = m_currentRecord - PREVIEW_METERS[previewIndex] + 40;
       transform.position = m_position;
 
-      if (indexForI > 0)
+      if (previewIndex > 0)
       {
         Visual.Init(BannerVisuals.TypeEnum.RECORD_PREVIEW);
-        Text.text = string.Format(ScriptLocalization.Get(PREVIEW_RECORD_TEXT), PREVIEW_METERS[indexForI]);
+        Text.text = string.Format(ScriptLocalization.Get(PREVIEW_RECORD_TEXT), PREVIEW_METERS[previewIndex]);
       }
       else
       {
@@ -104,7 +104,7 @@ namespace CannonRun
         Text.text = string.Format(ScriptLocalization.Get(CURRENT_RECORD_TEXT), (int)m_currentRecord);
       }
 
-      m_previewIndex = indexForI;
+      m_previewIndex = previewIndex;
     }
   }
 }
