@@ -393,7 +393,7 @@ namespace CannonRun
 				PersistentPlayerData data = player.PersistentData;
 				// Adds NumBottles, not m_juiceCollected. After doubling, the second pass adds it
 				// again, which gives the doubled total.
-				data.Juice += (int)Singleton<Game>.Instance.Player.NumBottles;
+				data.Juice += (int)player.NumBottles;
 				player.Save();
 
 				ChangeButtonInteraction(true);
