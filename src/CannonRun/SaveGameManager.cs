@@ -249,13 +249,13 @@ namespace CannonRun
                 return false;
 
 
-            DeleteFile(SAVE_GAME_FILE,0, true);
-            DeleteFile(SAVE_GAME_FILE,1, true);
-            DeleteFile(SAVE_GAME_FILE,2, true);
+            DeleteFile(SAVE_GAME_FILE,CLOUD_DATA, true);
+            DeleteFile(SAVE_GAME_FILE,PREFS_DATA, true);
+            DeleteFile(SAVE_GAME_FILE,FILE_DATA, true);
             
-            DeleteFile(BACKUP_SAVE_GAME_FILE,0, true);
-            DeleteFile(BACKUP_SAVE_GAME_FILE,1, true);
-            DeleteFile(BACKUP_SAVE_GAME_FILE,2, true);
+            DeleteFile(BACKUP_SAVE_GAME_FILE,CLOUD_DATA, true);
+            DeleteFile(BACKUP_SAVE_GAME_FILE,PREFS_DATA, true);
+            DeleteFile(BACKUP_SAVE_GAME_FILE,FILE_DATA, true);
 
             return true;
         }
