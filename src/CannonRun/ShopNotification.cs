@@ -64,7 +64,7 @@ namespace CannonRun
 
       // Outside GET_READY, closing shows the die-or-live notification again. In GET_READY it
       // refreshes the main menu instead.
-      if (Singleton<Game>.Instance.GameFsm.GetState() != (int)Game.STATE_MAIN_MENU)
+      if (Singleton<Game>.Instance.GameFsm.GetState() != Game.STATE_MAIN_MENU)
       {
         UIManager.ShowNotification("UI/Notification_DieOrLive", -1f, false);
       }

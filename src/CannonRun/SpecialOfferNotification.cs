@@ -83,7 +83,7 @@ namespace CannonRun
 
       // The game stays in POPUP until OnClose or HeartAnimationDone switches to GET_READY for a
       // daily reward, or to RACE otherwise.
-      Singleton<Game>.Instance.GameFsm.SetState((int)Game.STATE_SPECIAL_OFFER);
+      Singleton<Game>.Instance.GameFsm.SetState(Game.STATE_SPECIAL_OFFER);
 
       GoogleAnalyticsV4.instance.LogScreen(this.m_dailyReward ? "DailyRewardScreen" : "SpecialOfferScreen");
 
@@ -118,7 +118,7 @@ namespace CannonRun
         player.Save();
       }
 
-      Singleton<Game>.Instance.GameFsm.SetState(this.m_dailyReward ? (int)Game.STATE_MAIN_MENU : (int)Game.STATE_PLAYING);
+      Singleton<Game>.Instance.GameFsm.SetState(this.m_dailyReward ? Game.STATE_MAIN_MENU : Game.STATE_PLAYING);
       GoogleAnalyticsV4.instance.LogEvent("GameEvent", this.m_dailyReward ? "Daily Reward Offer Denied" : "Special Offer Denied", this.m_offerType.ToString(), 1);
 
       Singleton<Game>.Instance.HideAllNotifications();
@@ -183,7 +183,7 @@ namespace CannonRun
 
     private void HeartAnimationDone()
     {
-      Singleton<Game>.Instance.GameFsm.SetState(this.m_dailyReward ? (int)Game.STATE_MAIN_MENU : (int)Game.STATE_PLAYING);
+      Singleton<Game>.Instance.GameFsm.SetState(this.m_dailyReward ? Game.STATE_MAIN_MENU : Game.STATE_PLAYING);
       Singleton<Game>.Instance.HideAllNotifications();
       UIManager.ShowNotification("UI/Notification_ThankYou", 2f, true);
 
