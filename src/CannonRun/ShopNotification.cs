@@ -160,7 +160,7 @@ namespace CannonRun
       player.PersistentData.Hearts += player.StandardRewardedadHearts;
       player.PersistentData.AimHelper += player.StandardRewardedadAims;
 
-      Singleton<Game>.Instance.Player.Save();
+      player.Save();
 
       GoogleAnalyticsV4.instance.LogEvent("GameEvent", "RewardedVideo Hearts", Singleton<Game>.Instance.GameFsm.GetStateName(), 1);
 

@@ -170,7 +170,7 @@ namespace CannonRun
         break;
       }
 
-      Singleton<Game>.Instance.Player.Save();
+      player.Save();
 
       this.UpdateNumbers();
 
