@@ -260,11 +260,11 @@ namespace CannonRun
     {
       this.ShowRewardedAd.gameObject.SetActive(Singleton<AdMediation>.Instance.RewardedAds.IsReady());
 
-      Player _player = Singleton<Game>.Instance.Player;
+      Player player = Singleton<Game>.Instance.Player;
 
-      this.HeartsAmount.text = "+" + _player.PersistentData.Hearts.ToString();
-      this.AimAmount.text = "+" + _player.PersistentData.AimHelper.ToString();
-      this.HelmetAmount.text = "+" + _player.PersistentData.Helmets.ToString();
+      this.HeartsAmount.text = "+" + player.PersistentData.Hearts.ToString();
+      this.AimAmount.text = "+" + player.PersistentData.AimHelper.ToString();
+      this.HelmetAmount.text = "+" + player.PersistentData.Helmets.ToString();
     }
     
     /// <summary>

@@ -32,8 +32,8 @@ namespace CannonRun
 
         public void ChangeColor(Color _color)
         {
-            SpriteRenderer[] _childImage = GetComponentsInChildren<SpriteRenderer>(true);
-            foreach (SpriteRenderer imgs in _childImage)
+            SpriteRenderer[] childRenderers = GetComponentsInChildren<SpriteRenderer>(true);
+            foreach (SpriteRenderer imgs in childRenderers)
             {
                 imgs.color = _color;
             }

@@ -21,7 +21,7 @@ namespace CannonRun
 
         public void ToggleCogwheel(bool _isActive)
         {
-            float _scale = _isActive ? 1 : 0;
+            float scale = _isActive ? 1 : 0;
             // Activate before growing so the scale tween is visible; when shrinking, deactivate
             // only after the tween ends.
             if (_isActive)
@@ -29,11 +29,11 @@ namespace CannonRun
                 // A shrink still running is killed uncompleted, so its callback cannot hide the wheel.
                 TurnCannonWheel.transform.DOKill();
                 TurnCannonWheel.SetActive(true);
-                TurnCannonWheel.transform.DOScale(_scale, 0.25f).SetEase(Ease.OutQuad);
+                TurnCannonWheel.transform.DOScale(scale, 0.25f).SetEase(Ease.OutQuad);
             }
             else
             {
-                TurnCannonWheel.transform.DOScale(_scale, 0.25f).SetEase(Ease.OutQuad)
+                TurnCannonWheel.transform.DOScale(scale, 0.25f).SetEase(Ease.OutQuad)
                 .OnComplete(() => TurnCannonWheel.SetActive(false));
             }
         }
