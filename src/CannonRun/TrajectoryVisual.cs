@@ -33,9 +33,9 @@ namespace CannonRun
         public void ChangeColor(Color _color)
         {
             SpriteRenderer[] childRenderers = GetComponentsInChildren<SpriteRenderer>(true);
-            foreach (SpriteRenderer imgs in childRenderers)
+            foreach (SpriteRenderer spriteRenderer in childRenderers)
             {
-                imgs.color = _color;
+                spriteRenderer.color = _color;
             }
         }
 
@@ -97,11 +97,11 @@ namespace CannonRun
 
                 // Assumes TrajectoryPoints holds at least as many dots as the computed points, or
                 // this index goes out of range.
-                Transform points = TrajectoryPoints[i];
+                Transform point = TrajectoryPoints[i];
 
-                points.transform.position = m_trajectoryPoints[i];
+                point.transform.position = m_trajectoryPoints[i];
 
-                points.gameObject.SetActive(true);
+                point.gameObject.SetActive(true);
             }
         }
     }
