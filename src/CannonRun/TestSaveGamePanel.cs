@@ -42,9 +42,9 @@ namespace CannonRun
         {
             // The button id comes in as a string from the UI event and must parse as one of the
             // BUTTON_ constants.
-            int b = int.Parse(_button);
-            PersistentPlayerData dataBackup = Game.Instance.Player.PersistentData;
-            switch (b)
+            int buttonId = int.Parse(_button);
+            PersistentPlayerData playerData = Game.Instance.Player.PersistentData;
+            switch (buttonId)
             {
                 case BUTTON_DEL_ALL:
                     SaveGameManager.Instance.StartNewSaveGame();
@@ -70,30 +70,30 @@ namespace CannonRun
                 case BUTTON_CRR_ALL:
                     // Cloud backup and file copies are written without star corruption; prefs
                     // copies and the cloud copy are written with it.
-                    SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.CLOUD_DATA, false);
-                    SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.CLOUD_DATA, true);
-                    SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.FILE_DATA, false);
-                    SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.FILE_DATA, false);
-                    SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.PREFS_DATA, true);
-                    SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.PREFS_DATA, true);
+                    SaveGameManager.Instance.SaveCorrupted(playerData, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.CLOUD_DATA, false);
+                    SaveGameManager.Instance.SaveCorrupted(playerData, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.CLOUD_DATA, true);
+                    SaveGameManager.Instance.SaveCorrupted(playerData, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.FILE_DATA, false);
+                    SaveGameManager.Instance.SaveCorrupted(playerData, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.FILE_DATA, false);
+                    SaveGameManager.Instance.SaveCorrupted(playerData, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.PREFS_DATA, true);
+                    SaveGameManager.Instance.SaveCorrupted(playerData, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.PREFS_DATA, true);
                     break;
                 case BUTTON_CRR_BK_CLOUD:
-                    SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.CLOUD_DATA, false);
+                    SaveGameManager.Instance.SaveCorrupted(playerData, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.CLOUD_DATA, false);
                     break;
                 case BUTTON_CRR_BK_PREF:
-                    SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.PREFS_DATA, true);
+                    SaveGameManager.Instance.SaveCorrupted(playerData, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.PREFS_DATA, true);
                     break;
                 case BUTTON_CRR_BK_FILE:
-                    SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.FILE_DATA, true);
+                    SaveGameManager.Instance.SaveCorrupted(playerData, SaveGameManager.BACKUP_SAVE_GAME_FILE, SaveGameManager.FILE_DATA, true);
                     break;
                 case BUTTON_CRR_CLOUD:
-                    SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.CLOUD_DATA, true);
+                    SaveGameManager.Instance.SaveCorrupted(playerData, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.CLOUD_DATA, true);
                     break;
                 case BUTTON_CRR_PREF:
-                    SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.PREFS_DATA, true);
+                    SaveGameManager.Instance.SaveCorrupted(playerData, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.PREFS_DATA, true);
                     break;
                 case BUTTON_CRR_FILE:
-                    SaveGameManager.Instance.SaveCorrupted(dataBackup, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.FILE_DATA, false);
+                    SaveGameManager.Instance.SaveCorrupted(playerData, SaveGameManager.SAVE_GAME_FILE, SaveGameManager.FILE_DATA, false);
                     break;
             }
         }
