@@ -64,7 +64,7 @@ namespace CannonRun
 
       // Outside GET_READY, closing shows the die-or-live notification again. In GET_READY it
       // refreshes the main menu instead.
-      if (Singleton<Game>.Instance.GameFsm.GetState() != (int)Game.STATE_MAIN_MENU)
+      if (Singleton<Game>.Instance.GameFsm.GetState() != Game.STATE_MAIN_MENU)
       {
         UIManager.ShowNotification("UI/Notification_DieOrLive", -1f, false);
       }
@@ -160,7 +160,7 @@ namespace CannonRun
       player.PersistentData.Hearts += player.StandardRewardedadHearts;
       player.PersistentData.AimHelper += player.StandardRewardedadAims;
 
-      Singleton<Game>.Instance.Player.Save();
+      player.Save();
 
       GoogleAnalyticsV4.instance.LogEvent("GameEvent", "RewardedVideo Hearts", Singleton<Game>.Instance.GameFsm.GetStateName(), 1);
 
@@ -260,11 +260,11 @@ namespace CannonRun
     {
       this.ShowRewardedAd.gameObject.SetActive(Singleton<AdMediation>.Instance.RewardedAds.IsReady());
 
-      Player _player = Singleton<Game>.Instance.Player;
+      Player player = Singleton<Game>.Instance.Player;
 
-      this.HeartsAmount.text = "+" + _player.PersistentData.Hearts.ToString();
-      this.AimAmount.text = "+" + _player.PersistentData.AimHelper.ToString();
-      this.HelmetAmount.text = "+" + _player.PersistentData.Helmets.ToString();
+      this.HeartsAmount.text = "+" + player.PersistentData.Hearts.ToString();
+      this.AimAmount.text = "+" + player.PersistentData.AimHelper.ToString();
+      this.HelmetAmount.text = "+" + player.PersistentData.Helmets.ToString();
     }
     
     /// <summary>
