@@ -61,7 +61,7 @@ namespace CannonRun
 			
 			m_currentColor = player.ColorsUnlocked;
 			// Example: unlock height 300 puts the banner at 340.
-			m_position.y = player.ColorUnlockHeight[m_currentColor] + 40f;
+			m_position.y = player.ColorUnlockHeight[m_currentColor] + EndlessLevel.START_POS;
 			transform.position = m_position;
 			
 			Visual.Init(BannerVisuals.TypeEnum.COLOR_UNLOCK);

@@ -68,7 +68,7 @@ namespace CannonRun
 
                 // Shown meters are the world height minus 40, so a sign at y 140 reads "100m";
                 // heights under 40 would read negative and stay offscreen.
-                int shownMeters = (int)(m_position.y - 40f);
+                int shownMeters = (int)(m_position.y - EndlessLevel.START_POS);
                 if (shownMeters < 0)
                 {
                     // Keeps y in the offscreen position so the next check in Update still sees a

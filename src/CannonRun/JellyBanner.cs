@@ -70,7 +70,7 @@ namespace CannonRun
 
             // Adds the same 40 that HeightSign subtracts, so the banner lines up with the meter
             // reading.
-            m_position.y = (int)player.JellyUnlockHeight[m_currentJelly] + 40f;
+            m_position.y = (int)player.JellyUnlockHeight[m_currentJelly] + EndlessLevel.START_POS;
             transform.position = m_position;
             Visual.Init(BannerVisuals.TypeEnum.JELLY_UNLOCK);
             Visual.SetJellyType(m_currentJelly);

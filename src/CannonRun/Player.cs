@@ -842,7 +842,7 @@ namespace CannonRun
 
         private void CheckForNewRecord()
         {
-            float height = transform.position.y - 40;
+            float height = transform.position.y - EndlessLevel.START_POS;
             if (MaxHeight < height)
             {
                 MaxHeight = height;

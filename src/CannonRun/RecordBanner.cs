@@ -90,7 +90,7 @@ namespace CannonRun
       }
 
       // Example: record 300, preview 100 places the banner at 240; the +40 applies to every index.
-      m_position.y = m_currentRecord - PREVIEW_METERS[previewIndex] + 40;
+      m_position.y = m_currentRecord - PREVIEW_METERS[previewIndex] + EndlessLevel.START_POS;
       transform.position = m_position;
 
       if (previewIndex > 0)
