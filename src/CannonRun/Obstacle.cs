@@ -98,7 +98,7 @@ namespace CannonRun
             KillTweens(false);
 
             // Init sets scale back to one afterwards.
-            DG.Tweening.ShortcutExtensions.DOScale(this.transform, 0f, 0.25f);
+            this.transform.DOScale(0f, 0.25f);
 
             ObstacleVisual visual = Visual as ObstacleVisual;
             if (visual != null) 

@@ -66,7 +66,7 @@ namespace CannonRun
             this.GetComponent<Collider>().enabled = false;
 
             // shrink anim
-			DG.Tweening.TweenSettingsExtensions.OnComplete<DG.Tweening.Tweener>(DG.Tweening.ShortcutExtensions.DOScale(this.transform, Vector3.zero, 0.25f), delegate() { this.gameObject.SetActive(false);  });
+            this.transform.DOScale(Vector3.zero, 0.25f).OnComplete(delegate() { this.gameObject.SetActive(false);  });
 
             // start particle
             this.Visual.Collect( _value, gameObject.transform );
