@@ -13,14 +13,14 @@ namespace CannonRun
 /// </summary>
 public class InterstitialAds : MonoBehaviour
 {
-	private const int STATE_INVALID = 0;
-	private const int STATE_PLAY = 1;
-	private const int STATE_FAILED = 2;
-	private const int STATE_SUCCESS = 3;
 	/// <summary>
 	/// State stays INVALID until the SDK reports init success, and returns to it on init failure.
 	/// Cache and IsReady refuse to work while it is INVALID.
 	/// </summary>
+	private const int STATE_INVALID = 0;
+	private const int STATE_PLAY = 1;
+	private const int STATE_FAILED = 2;
+	private const int STATE_SUCCESS = 3;
 	private const int STATE_IDLE = 5;
 
 	private const float INTERSTITIAL_TIME_OUT = 3.0f; //number in seconds for the timeout of the interstitial
