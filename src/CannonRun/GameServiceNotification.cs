@@ -79,7 +79,7 @@ namespace CannonRun
         }
 
         /// <summary>
-        /// On success the player is reloaded through UI_INITIALISATION; the reward is granted in
+        /// On success the player is reloaded through STATE_LOAD; the reward is granted in
         /// Update once that state has ended.
         /// </summary>
         private void SignInDone(bool _success)
@@ -106,7 +106,7 @@ namespace CannonRun
 
         private void Update()
         {        
-            // Waits until the reload after sign-in has left UI_INITIALISATION.
+            // Waits until the reload after sign-in has left STATE_LOAD.
             if (Game.Instance.GameFsm.GetState() == Game.STATE_LOAD)
                 return;
 

@@ -62,8 +62,8 @@ namespace CannonRun
     {
       Singleton<Game>.Instance.HideAllNotifications();
 
-      // Outside GET_READY, closing shows the die-or-live notification again. In GET_READY it
-      // refreshes the main menu instead.
+      // Outside the main menu, closing shows the die-or-live notification again. In the main
+      // menu it refreshes the menu instead.
       if (Singleton<Game>.Instance.GameFsm.GetState() != Game.STATE_MAIN_MENU)
       {
         UIManager.ShowNotification("UI/Notification_DieOrLive", -1f, false);

@@ -81,8 +81,8 @@ namespace CannonRun
       this.m_activeButton = this.ShowRewardedAdButtons[(int)_offerType];
       this.m_activeButton.gameObject.SetActive(true);
 
-      // The game stays in POPUP until OnClose or HeartAnimationDone switches to GET_READY for a
-      // daily reward, or to RACE otherwise.
+      // The game stays in STATE_SPECIAL_OFFER until OnClose or HeartAnimationDone switches to
+      // STATE_MAIN_MENU for a daily reward, or to STATE_PLAYING otherwise.
       Singleton<Game>.Instance.GameFsm.SetState(Game.STATE_SPECIAL_OFFER);
 
       GoogleAnalyticsV4.instance.LogScreen(this.m_dailyReward ? "DailyRewardScreen" : "SpecialOfferScreen");
